@@ -1,0 +1,10 @@
+namespace ModuleRelay
+{
+    public interface IRelayServer
+    {
+        /// <summary>
+        /// This only accepts messages; attaching observers belongs to ISubject.
+        /// </summary>
+        void Send(byte[] message);
+    }
+}

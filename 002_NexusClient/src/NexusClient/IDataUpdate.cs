@@ -1,0 +1,7 @@
+namespace NexusClient
+{
+    public interface IDataUpdate
+    {
+        void SetValues(int heatNo, string data);
+	}
+}

@@ -1,0 +1,16 @@
+namespace Nexus
+{
+    /// <summary>
+    /// Takes no action on frames.
+    /// </summary>
+    internal class ExecuteDigitArc : IExecute
+    {
+        public ExecuteDigitArc()
+        {
+        }
+    
+        public void Execute(Frame frame)
+        {
+        }
+    }
+}
