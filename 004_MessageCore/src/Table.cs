@@ -126,7 +126,7 @@ namespace MessageCore
 		#endregion
 
 		#region 静态操作
-		public static explicit operator DataTable(MessageCore.Table table)
+		public static implicit operator DataTable(MessageCore.Table table)
 		{
 			DataTable dataTable = new DataTable(table.Name) ;
 			foreach (Column column in table.Columns)
@@ -155,7 +155,7 @@ namespace MessageCore
 			}
 			return dataTable ;
 		}
-		public static explicit operator Table(System.Data.DataTable dataTable)
+		public static implicit operator Table(System.Data.DataTable dataTable)
 		{
 			Table dataPage = new Table(dataTable.TableName) ;
 			ColumnSet columnSet = new ColumnSet(dataTable.TableName) ;

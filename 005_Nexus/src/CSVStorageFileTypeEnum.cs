@@ -8,5 +8,7 @@ namespace Nexus
         Raw = 0,
         Event,
         Heat,
+        HistoricalHeats,
+        Live,
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Data.OleDb;
 using System.Runtime.InteropServices;
-using Nexus.Protocols.Modbus;
 
 namespace Nexus
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 
-using Nexus.Communication;
 
 namespace Nexus
 {

@@ -1,4 +1,3 @@
-using Nexus.Enumerations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

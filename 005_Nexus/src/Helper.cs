@@ -18,11 +18,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Nexus.Models;
 using Newtonsoft.Json;
-using ModuleUtility;
-using NexusClient.Framework;
-using Diagnostic = MessageCore.Diagnostic;
-using DiagnosticMsg = MessageCore.Message;
-using MsgType = MessageCore.Message.MsgType;
 using Settings = Nexus.SharedSettings;
 
 namespace Nexus
@@ -125,9 +120,9 @@ namespace Nexus
         /// Messages go out only while the active settings have DebugMode on. The context and the
         /// text are joined with one space.
         /// </summary>
-        public static void SendDebugMessage(string messageContext, string message, DiagnosticMsg.MsgType msgType = DiagnosticMsg.MsgType.Informative)
+        public static void SendDebugMessage(string messageContext, string message, MsgType msgType = MsgType.Informative)
         {
-            if (Settings.Instance.ActiveSettingsModel.DebugMode)
+            if (SharedSettings.Instance.ActiveSettingsModel.DebugMode)
             {
                 Diagnostic.Send(new DiagnosticMsg(msgType, messageContext + " " + message));
             }

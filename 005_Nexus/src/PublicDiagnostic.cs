@@ -153,7 +153,7 @@ namespace Nexus
 				sb.AppendFormat("\n{0}", msg.MessageException);
 
 			// Keeps each event log entry below the event log's per-entry size limit.
-			string[] chunks = StringHelper.Split(sb.ToString(), 16384);
+			string[] chunks = System.Linq.Enumerable.ToArray(StringHelper.Split(sb.ToString(), 16384));
 
 			foreach (string chunk in chunks)
 				ServiceEventLogger.WriteEntry(chunk, eventType);

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Web.Services.Protocols;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
-using Nexus.Logger;
 using Nexus.MessageRelay;
 using SecurityCore;
 
@@ -21,7 +20,7 @@ namespace Nexus
     {
         MessageQueue _messageQueue;
         readonly AESManager _aesManager = new AESManager();
-        private Message _message = new Message();
+        private MessageRelay.Message _message = new MessageRelay.Message();
 
         Thread _thread;
         RelayModel _relayModel;

@@ -8,8 +8,6 @@ using System.Collections;
 using System.Messaging;
 using System.Collections.Generic;
 using Nexus.HeatMsgs;
-using Nexus.SecurityClass;
-using Nexus.UserDefinedFieldLabels;
 using System.Collections.Concurrent;
 
 using System.Net;
@@ -146,7 +144,7 @@ namespace Nexus
         {
             if (frameContainer == null) { throw new ArgumentNullException("frameContainer"); }
 
-            if (frameContainer.FrameType != SampleType.DataFrame)
+            if (frameContainer.FrameType != FrameType.Sample)
             {
                 return;
             }

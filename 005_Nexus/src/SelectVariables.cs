@@ -1,4 +1,4 @@
-using Helper;
+using static Nexus.Helper;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -48,7 +48,7 @@ namespace Nexus
                 {
                     // Each piece of at most 16384 characters becomes a separate entry, written in
                     // order.
-                    System.Collections.Generic.List<string> logList = StringHelper.Split(log, 16384);
+                    System.Collections.Generic.List<string> logList = System.Linq.Enumerable.ToList(StringHelper.Split(log, 16384));
                     foreach (string item in logList)
                     {
                         el.WriteEntry(item);
@@ -82,7 +82,7 @@ namespace Nexus
             {
                 using (EventLog el = new EventLog("VM2Logger", ".", "VM2 Logger"))
                 {
-                    System.Collections.Generic.List<string> logList = StringHelper.Split(log, 16384);
+                    System.Collections.Generic.List<string> logList = System.Linq.Enumerable.ToList(StringHelper.Split(log, 16384));
                     foreach (string item in logList)
                     {
                         // The same entry type is applied to every chunk.

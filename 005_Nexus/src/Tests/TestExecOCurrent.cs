@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using NUnit.Framework;
 
-using Nexus.Modules;
 
 namespace Nexus.Tests
 {
