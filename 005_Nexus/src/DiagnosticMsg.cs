@@ -216,7 +216,7 @@ namespace Nexus
                     {
                         // An integer cast to an enum never throws; codes outside the enum print as
                         // their number.
-                        var socketErrorCode = (SocketErrorCode)se.ErrorCode;
+                        var socketErrorCode = (SocketError)se.ErrorCode;
                         sb.Append(" ");
                         sb.Append(socketErrorCode.ToString());
                     }
@@ -227,7 +227,7 @@ namespace Nexus
                     sb.Append(se.NativeErrorCode.ToString(CultureInfo.InvariantCulture));
                     try
                     {
-                        var socketErrorCode = (SocketErrorCode)se.NativeErrorCode;
+                        var socketErrorCode = (SocketError)se.NativeErrorCode;
                         sb.Append(" ");
                         sb.Append(socketErrorCode.ToString());
                     }

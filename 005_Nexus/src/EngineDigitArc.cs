@@ -75,6 +75,7 @@ namespace Nexus
             calc.WatchDogStuckEvent += new EventHandler(executeCalc_WatchDogStuckEvent);
 
             this._frameExecute.Add(calc);
+            this._frameExecute.Add(new ExecuteCostInformation(this._model.Settings.SystemIsAlert));
 
             // The raw writer has its own handler, separate from the main DB writer, and feeds only
             // ExecuteRaw.

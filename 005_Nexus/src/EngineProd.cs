@@ -80,6 +80,7 @@ namespace Nexus
             calc.WatchDogStuckEvent += new EventHandler(executeCalc_WatchDogStuckEvent);
 
             this._frameExecute.Add(calc);
+            this._frameExecute.Add(new ExecuteCostInformation(this._model.Settings.SystemIsAlert));
 
             this._dBWriterRaw = builder.BuildDBWriterRaw(300);
             this._dBWriterRaw.Initialize();

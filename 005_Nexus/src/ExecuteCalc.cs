@@ -331,6 +331,7 @@ namespace Nexus {
       _executeElectrodes.Execute(frame);
       _executeDelayedUpdates.Execute(frame);
       _executeDelayedMaterialsUpdate.Execute(frame);
+      _executeArcStartCounter.Execute(ref frame);
       // ExecuteEvents
       foreach (ExecuteEvents _executeEvent in _ExecuteEvents)
         _executeEvent.Execute(frame);

@@ -61,6 +61,11 @@ namespace Nexus
             }
         }
 
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
         /// <summary>
         /// BinaryFormatter requires obj and everything it references to be [Serializable],
         /// otherwise a SerializationException is thrown.
