@@ -51,7 +51,7 @@ namespace Nexus
         /// <summary>
         /// Id of the meter model in the meter catalogue (Helper.MeterList).
         /// </summary>
-        public string PMMeterModel { get; set; } = "";
+        public string PMMeterModel { get; set; } = "1252";
         public bool EnableFlicker { get; set; }
         public int InternalModbusPort { get; set; } = 502;
 

@@ -9,7 +9,7 @@ namespace Nexus.Modbus
 	using global::Modbus.Device;
 
 	[Serializable]
-	public class Server : IDisposable
+	public class Server : MarshalByRefObject, IDisposable
 	{
 		/// <summary>
 		/// The slave answers as unit 1.

@@ -47,6 +47,9 @@ namespace Nexus.Tests
             theTags.Add(new TagMetaData("FoamySlag", "", "System.Single", null, 1.0f, Transformation.None));
             theTags.Add(new TagMetaData("PriITHD", "", "System.Single", null, 1.0f, Transformation.None));
             theTags.Add(new TagMetaData("RWI", "", "System.Single", null, 1.0f, Transformation.None));
+            // Per-phase RWI outputs that ExecRWI now writes as well.
+            foreach (string name in new[] { "RWIa", "RWIb", "RWIc", "RWIUnbalance", "RWIa_pct", "RWIb_pct", "RWIc_pct", "RWIAvg", "RWIMax", "RWIMin" })
+                theTags.Add(new TagMetaData(name, "", "System.Single", null, 1.0f, Transformation.None));
 
             // Output tags start empty, which lets the tests use IsNull to check that a value was
             // left unwritten for the current load state.

@@ -28,6 +28,10 @@ namespace Nexus.Tests
             tags.Add(new TagMetaData("RWI", "", "System.Single", null, 1f, Transformation.None, null));
             tags.Add(new TagMetaData("kWtot", "", "System.Single", null, 1f, Transformation.None, null));
 			tags.Add(new TagMetaData("AvgSecI", "", "System.Single", null, 1f, Transformation.None, null));
+            // Per-phase inputs and outputs ExecRWI now also reads and writes; left null, they leave RWI unchanged.
+            foreach (string name in new[] { "Ia", "Ib", "Ic", "Vllab", "Vllbc", "Vllca", "SecIA", "SecIB", "SecIC",
+                "RWIa", "RWIb", "RWIc", "RWIUnbalance", "RWIa_pct", "RWIb_pct", "RWIc_pct", "RWIAvg", "RWIMax", "RWIMin" })
+                tags.Add(new TagMetaData(name, "", "System.Single", null, 1f, Transformation.None, null));
             frm.Add(tags);
 
             frm["RWI"] = null;
@@ -92,7 +96,8 @@ namespace Nexus.Tests
 
 			// Different constructor arguments and inputs give an independent second expected
 			// value, checked the same exact way.
-			Assert.AreEqual(3325445.0f, frm["RWI"]);
+			// 3325444.75f exactly; the old literal 3325445.0f was this float's default 7-digit display.
+			Assert.AreEqual(3325444.75f, frm["RWI"]);
 		}
 
 		

@@ -37,7 +37,7 @@ namespace Nexus.Tests
             {
                 // Reset once per phase so the counters checked below count a single episode.
                 en.Reset();
-                f.DateTime = DateTime.Now;
+                f.UtcDateTime = DateTime.UtcNow;
 
                 // Set up normal operating position
                 f["AvgPriI"] = 50f;
@@ -49,27 +49,27 @@ namespace Nexus.Tests
 
                 // Bring the bad pressure in line
                 string tag = "Press" + n.ToString(CultureInfo.InvariantCulture);
-                f.DateTime = DateTime.Now;
+                f.UtcDateTime = DateTime.UtcNow;
                 f[tag] = 20f;
 
                 // A low pressure alone raises no event while the furnace is off.
                 Assert.IsNull(en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : Pressures low and Furnace Off", n));
 
                 // Now power the furnace
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 // From here on the frame time moves forward by one second per step, so the timer
                 // sees a controlled duration.
                 f["AvgPriI"] = 1000f;
                 Assert.IsNull(en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : NCC should not be ON yet", n));
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 Assert.IsNull(en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : NCC should not be ON yet", n));
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 Assert.IsNull(en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : NCC should not be ON yet", n));
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 // NCCOn arrives only on the fourth powered second. Earlier frames return null.
                 Assert.AreEqual("NCCOn", en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : NCC should be ON", n));
 
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 f[tag] = 1001f;
                 // Restoring the pressure above 1000 ends the episode at once.
                 Assert.AreEqual("NCCOff", en.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : NCC should be OFF", n));

@@ -44,29 +44,32 @@ namespace Nexus.Tests
             al.Add(new TagMetaData("OverCurrCntA", "x", "System.Single", null, 1.0f));
             al.Add(new TagMetaData("OverCurrCntB", "x", "System.Single", null, 1.0f));
             al.Add(new TagMetaData("OverCurrCntC", "x", "System.Single", null, 1.0f));
+            // Also read or written by the AC path now; left null, they do not affect the per-phase check.
+            foreach (string name in new[] { "AvgSecI", "kVARtot", "TimeToClearCaveInA", "TimeToClearCaveInB", "TimeToClearCaveInC" })
+                al.Add(new TagMetaData(name, "x", "System.Single", null, 1.0f));
             f.Add(al);
 
             for (int n = 1; n <= 3; n++)
             {
                 char phase = "ABC"[n - 1];
                 eoc.Reset();
-                f.DateTime = DateTime.Now;
+                f.UtcDateTime = DateTime.UtcNow;
                 // Tap 1 is active, so 10000 A is the nominal current for this test.
                 f["FurnaceTap"] = 1;
                 f["SecI" + phase] = 5000f;
                 Assert.IsNull(eoc.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : OC event shouldn't fire yet", n));
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 // 10000 * 1.101 = 11010 A, just over 10% above nominal.
                 f["SecI" + phase] = p1.NominalCurrent * 1.101f;
                 Assert.IsNull(eoc.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : OC event shouldn't fire yet", n));
-                f.DateTime = f.DateTime.AddSeconds(2);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(2);
                 Assert.IsNull(eoc.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : OC event shouldn't fire yet", n));
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 // The excess started at t+1 and this frame is t+4, so 3 seconds have passed and
                 // OCOn fires.
                 Assert.AreEqual("OCOn", eoc.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : Overcurrent should be ON", n));
 
-                f.DateTime = f.DateTime.AddSeconds(1);
+                f.UtcDateTime = f.UtcDateTime.AddSeconds(1);
                 // Returning to exactly nominal counts as no longer over current.
                 f["SecI" + phase] = p1.NominalCurrent;
                 Assert.AreEqual("OCOff", eoc.ProcessEvent(f), String.Format(CultureInfo.InvariantCulture, "Phase {0} : Overcurrent should be OFF", n));

@@ -97,6 +97,9 @@ namespace Nexus.Tests
             , Transformation.None
             , null
             , (byte?)null));
+      // Read on every frame (used on the DC path only); left null here.
+      i8TagList.Add(new TagMetaData("kWtot", "x", "System.Single", null, 1f, Transformation.None, null, (byte?)null));
+      i8TagList.Add(new TagMetaData("AvgSecI", "x", "System.Single", null, 1f, Transformation.None, null, (byte?)null));
       // Tags must be registered before they are indexed by name. This includes the SinglePTime and
       // SinglePCnt outputs read back at the end.
       SPEventFrame.Add(i8TagList);
