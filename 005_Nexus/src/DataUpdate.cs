@@ -40,9 +40,9 @@ namespace Nexus
         /// it again. The data is a heat summary in the XML that Helper.GenerateFrameFromXML reads,
         /// for example
         /// &lt;?xml version="1.0"?&gt;&lt;HeatSummary&gt;&lt;Frame&gt;&lt;Grade Type="String"&gt;A36&lt;/Grade&gt;&lt;/Frame&gt;&lt;/HeatSummary&gt;.
-        /// Throws NexusException when the heat is not held or the data cannot be read, and
-        /// ArgumentException when it names a variable the summary does not have; the summary is
-        /// then left unchanged.
+        /// Throws ArgumentException (a framework type, so a remote client can read its message) when
+        /// the heat is not held, the data cannot be read or it names a variable the summary does not
+        /// have; the summary is then left unchanged.
         /// </summary>
         public void SetValues(int heatNo, string data)
         {
@@ -52,13 +52,13 @@ namespace Nexus
                 Frame summary = _summaries.LastOrDefault(frame => Convert.ToInt32(frame["HeatNumber"]) == heatNo);
                 if (summary == null)
                 {
-                    throw new NexusException("Heat " + heatNo + " is not available for update.");
+                    throw new ArgumentException("Heat " + heatNo + " is not available for update.");
                 }
 
                 FrameContainer values = Helper.GenerateFrameFromXML(data);
                 if (values == null)
                 {
-                    throw new NexusException("The update data of heat " + heatNo + " could not be read.");
+                    throw new ArgumentException("The update data of heat " + heatNo + " could not be read.");
                 }
 
                 Frame updated = (Frame) summary.Clone();

@@ -150,7 +150,7 @@ namespace Nexus
         {
             try
             {
-                IDictionary properties = new Hashtable { ["port"] = Convert.ToInt32(ConfigurationManager.AppSettings["RemotingPort"] ?? "8085") };
+                IDictionary properties = new Hashtable { ["name"] = "Nexus", ["port"] = Convert.ToInt32(ConfigurationManager.AppSettings["RemotingPort"] ?? "8085") };
                 BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
                 _channel = new TcpChannel(properties, new BinaryClientFormatterSinkProvider(), provider);
                 ChannelServices.RegisterChannel(_channel, false);

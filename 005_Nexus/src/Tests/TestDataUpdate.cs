@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using NUnit.Framework;
 
@@ -64,7 +65,7 @@ namespace Nexus.Tests
         {
             DataUpdate.Instance.PushSummaryFrame(Summary(1234, "A36"));
 
-            Assert.Throws<NexusException>(() => DataUpdate.Instance.SetValues(999,
+            Assert.Throws<ArgumentException>(() => DataUpdate.Instance.SetValues(999,
                 "<?xml version=\"1.0\"?><HeatSummary><Frame><Grade Type=\"String\">S355</Grade></Frame></HeatSummary>"));
             Assert.AreEqual(0, _sent.Count);
         }
