@@ -171,7 +171,7 @@ namespace Nexus
                 DriverModel block = ( tvnode.Parent.Tag as DriverModel );
                 block.RemoveTag( tvnode.Tag as TagMetaData );
 
-                this.tvSelectedBlock.Nodes.Remove(tvnode);
+                tvnode.Remove();
                 this.lbOPCVars.Items.Add(new MatcherTag(tvnode.Tag as TagMetaData));
             }
         }
@@ -265,7 +265,7 @@ namespace Nexus
                         TreeNode[] lista = tvModbusMap.Nodes.Find(prevNode.Text, true);
                         if (lista != null && lista.Length > 0)
                         {
-                            tvModbusMap.Nodes.Remove(lista[0]);
+                            lista[0].Remove();
                         }
 
                         tvModbusMap.Nodes[0].Nodes.Add(prevNode.Clone() as TreeNode);
@@ -275,7 +275,7 @@ namespace Nexus
                     this.tvSelectedBlock.Nodes.Add( e.Node.Clone() as TreeNode );
                     this.tvSelectedBlock.ExpandAll();
 
-                    this.tvModbusMap.Nodes.Remove(e.Node);
+                    e.Node.Remove();
 
                     this.btnAssign.Enabled = true;
                     this.btnRemove.Enabled = true;
