@@ -63,7 +63,8 @@ namespace Nexus.Modbus
 		{
 			var result = new List<ushort>();
 			// Reading starts one above registerAddress, so address A with quantity 2 returns
-			// registers A+1 and A+2, while WriteRegisters starts at A itself.
+			// registers A+1 and A+2: the store keeps protocol address A at element A+1, and
+			// WriteRegisters writes there too.
 			lock (_data.SyncRoot)
 			{
 				// The loop counter is a ushort compared with <=, so a quantity of 65535 wraps to 0
@@ -121,8 +122,8 @@ namespace Nexus.Modbus
 			{
 				for (int i = 0; i < dataToWrite.Length; i++)
 				{
-					// Writing starts at registerAddress itself, with no offset of one.
-					_data.HoldingRegisters[registerAddress + i] = dataToWrite[i];
+					// Element A+1 is protocol address A, where Modbus clients read it.
+					_data.HoldingRegisters[registerAddress + 1 + i] = dataToWrite[i];
 				}
 			}
 		}
