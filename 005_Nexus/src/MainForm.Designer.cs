@@ -20,6 +20,11 @@ namespace Nexus
             this.mnuStart = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuStop = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuConfigure = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuSettings = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuSelectVariables = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuInternalModbus = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuScale = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuReadValues = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuLMF = new System.Windows.Forms.ToolStripMenuItem();
             this.pnlStatus = new System.Windows.Forms.TableLayoutPanel();
             this.lblLongestDelayCurrent = new System.Windows.Forms.Label();
@@ -45,7 +50,17 @@ namespace Nexus
             this.mnuStop.Text = "S&top";
             this.mnuStop.Click += new System.EventHandler(this.mnuStop_Click);
             this.mnuConfigure.Text = "&Configure";
-            this.mnuConfigure.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.mnuLMF });
+            this.mnuConfigure.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.mnuSettings, this.mnuSelectVariables, this.mnuInternalModbus, this.mnuScale, this.mnuReadValues, this.mnuLMF });
+            this.mnuSettings.Text = "&Settings...";
+            this.mnuSettings.Click += new System.EventHandler(this.mnuSettings_Click);
+            this.mnuSelectVariables.Text = "Select &variables...";
+            this.mnuSelectVariables.Click += new System.EventHandler(this.mnuSelectVariables_Click);
+            this.mnuInternalModbus.Text = "&Internal Modbus map...";
+            this.mnuInternalModbus.Click += new System.EventHandler(this.mnuInternalModbus_Click);
+            this.mnuScale.Text = "S&cale...";
+            this.mnuScale.Click += new System.EventHandler(this.mnuScale_Click);
+            this.mnuReadValues.Text = "&Read values";
+            this.mnuReadValues.Click += new System.EventHandler(this.mnuReadValues_Click);
             this.mnuLMF.Text = "&LMF ladles";
             this.mnuLMF.Click += new System.EventHandler(this.mnuLMF_Click);
             // 
@@ -104,6 +119,11 @@ namespace Nexus
         private System.Windows.Forms.ToolStripMenuItem mnuStart;
         private System.Windows.Forms.ToolStripMenuItem mnuStop;
         private System.Windows.Forms.ToolStripMenuItem mnuConfigure;
+        private System.Windows.Forms.ToolStripMenuItem mnuSettings;
+        private System.Windows.Forms.ToolStripMenuItem mnuSelectVariables;
+        private System.Windows.Forms.ToolStripMenuItem mnuInternalModbus;
+        private System.Windows.Forms.ToolStripMenuItem mnuScale;
+        private System.Windows.Forms.ToolStripMenuItem mnuReadValues;
         private System.Windows.Forms.ToolStripMenuItem mnuLMF;
         private System.Windows.Forms.TableLayoutPanel pnlStatus;
         private System.Windows.Forms.Label lblLongestDelayCurrent;

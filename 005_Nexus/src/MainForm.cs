@@ -211,6 +211,75 @@ namespace Nexus
 
         private void mnuStop_Click(object sender, EventArgs e) => StopEngine();
 
+        /// <summary>
+        /// The dialogs edit copies, so Cancel leaves the model as it was; what they change is saved.
+        /// </summary>
+        private void mnuSettings_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new Settings { Model = _model.Settings.DeepClone() })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _model.Settings = dialog.Model;
+                    SharedSettings.Instance.ActiveSettingsModel = dialog.Model;
+                    SaveSettings();
+                }
+            }
+        }
+
+        private void mnuSelectVariables_Click(object sender, EventArgs e)
+        {
+            SelectVariablesModel selection = _model.SelectVariables.DeepClone();
+            using (var dialog = new SelectVariables
+            {
+                Model = selection,
+                InternalModbusModel = _model.InternalModbusModel,
+                ServerName = selection.ServerId,
+                OpcServerComputerName = selection.OPCServerComputerName
+            })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _model.SelectVariables = selection;
+                    SaveSettings();
+                }
+            }
+        }
+
+        private void mnuInternalModbus_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OPCVarInternalModbusRelationForm())
+            {
+                dialog.Initialize(_model.InternalModbusModelList.DeepClone(), _model.SelectVariables);
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    _model.InternalModbusModelList = dialog.InternalModbusModel;
+                    SaveSettings();
+                }
+            }
+        }
+
+        private void mnuScale_Click(object sender, EventArgs e)
+        {
+            var tags = new ArrayList();
+            foreach (MatcherTag matcher in _model.SelectVariables.MatcherTags)
+            {
+                tags.Add(matcher.TagMetaData);
+            }
+            using (var dialog = new Scale { TagMetaData = tags, ModelCategories = _model.SelectVariables.OpcVariablesCategories })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    SaveSettings();
+                }
+            }
+        }
+
+        private void mnuReadValues_Click(object sender, EventArgs e)
+        {
+            new FrmActualRead().Show(this);
+        }
+
         private void mnuLMF_Click(object sender, EventArgs e)
         {
             new LMF_MainForm().Show(this);
