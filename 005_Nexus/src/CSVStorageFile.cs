@@ -25,6 +25,8 @@ public class CSVStorageFile
         {
             case CSVStorageFileTypeEnum.HistoricalHeats:
             case CSVStorageFileTypeEnum.Live:
+            case CSVStorageFileTypeEnum.Heat:
+            case CSVStorageFileTypeEnum.Event:
                 frame = SummaryFrame;
                 break;
 
@@ -55,6 +57,8 @@ public class CSVStorageFile
             {
                 case CSVStorageFileTypeEnum.HistoricalHeats:
                 case CSVStorageFileTypeEnum.Live:
+                case CSVStorageFileTypeEnum.Heat:
+                case CSVStorageFileTypeEnum.Event:
                     result.Add(GetDataLine(result.Columns, frame));
                     break;
 

@@ -251,12 +251,14 @@ namespace Nexus
                             throw new NexusException("Message Queue was not created, Unable to send logging data");
                         }
 
-                        using (MessageEnumerator me = _messageQueue.GetMessageEnumerator2())
+                        using (MessageEnumerator me = _messageQueue.GetMessageEnumerator())
                         {
                             while (me.MoveNext())
                             {
                                 System.Messaging.Message msg = me.Current;
                                 string status = "";
+                                // Mono's System.Messaging hands a received body back positioned at its end.
+                                msg.BodyStream.Position = 0;
 
                                 using (BinaryReader r = new BinaryReader(msg.BodyStream))
                                 {
@@ -286,7 +288,7 @@ namespace Nexus
                                     me.Reset();
                                 }
                             }//end while(me.MoveNext())
-                        }//end using (MessageEnumerator me = _messageQueue.GetMessageEnumerator2())
+                        }//end using (MessageEnumerator me = _messageQueue.GetMessageEnumerator())
                     }
                     catch (ThreadInterruptedException)
                     {

@@ -274,12 +274,15 @@ namespace Nexus
 						try
 						{
 							//now read each message and post to the web
-							using (MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator2())
+							using (MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator())
 							{
 								int i = 0;
 								while (messageEnumerator.MoveNext())
 								{
-									using (BinaryReader br = new BinaryReader(messageEnumerator.Current.BodyStream))
+									// Mono's System.Messaging hands a received body back positioned at its end.
+									Stream body = messageEnumerator.Current.BodyStream;
+									body.Position = 0;
+									using (BinaryReader br = new BinaryReader(body))
 									{
 										if (br.ReadUInt16() != 1973) { msgHandler.Send(new DiagnosticMsg(MsgType.Critical, "RemoteWriterRaw: Invalid Upload Queue Packet, frame dropped.")); continue; }
 										int len = br.ReadInt32();
@@ -318,7 +321,7 @@ namespace Nexus
 						finally
 						{							
 							bool thereAreMessages = false;
-							using (MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator2())
+							using (MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator())
 							{
 								while (messageEnumerator.MoveNext())
 								{
@@ -561,7 +564,7 @@ namespace Nexus
 			try 
             {
                 int iErrors = 10;
-                using(MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator2())
+                using(MessageEnumerator messageEnumerator = this._uploadQueue.GetMessageEnumerator())
 				{
 					while (messageEnumerator.MoveNext())
 					{
