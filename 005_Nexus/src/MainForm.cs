@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -54,6 +55,10 @@ namespace Nexus
         {
             _model.Save();
             _restartNeeded = EngineRunning;
+            if (_restartNeeded)
+            {
+                Diagnostic.Send(new DiagnosticMsg(MsgType.Informative, "Settings saved; the running engine applies them when it restarts at the next end of heat.", null));
+            }
         }
 
         public void StartEngine()
@@ -266,10 +271,13 @@ namespace Nexus
             {
                 tags.Add(matcher.TagMetaData);
             }
-            using (var dialog = new Scale { TagMetaData = tags, ModelCategories = _model.SelectVariables.OpcVariablesCategories })
+            // The category boxes write to the dictionary as they are clicked.
+            var categories = new Dictionary<string, bool>(_model.SelectVariables.OpcVariablesCategories);
+            using (var dialog = new Scale { TagMetaData = tags, ModelCategories = categories })
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
+                    _model.SelectVariables.OpcVariablesCategories = categories;
                     SaveSettings();
                 }
             }

@@ -256,8 +256,8 @@ namespace Nexus
             | System.Windows.Forms.AnchorStyles.Right)));
             this.listViewCtl.AutoArrange = false;
             this.listViewCtl.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.localCol,
-            this.remoteCol});
+            this.remoteCol,
+            this.localCol});
             this.listViewCtl.ContextMenu = this.ListViewContextMenu;
             this.listViewCtl.FullRowSelect = true;
             this.listViewCtl.GridLines = true;
@@ -680,6 +680,11 @@ namespace Nexus
 
 		private void listViewCtl_AfterLabelEdit(object sender, LabelEditEventArgs e)
 		{
+			// A null label is an edit that gave no new text; the row keeps its text, so the link stays.
+			if (e.Label == null)
+			{
+				return;
+			}
 			MatcherTag tag = (MatcherTag)listViewCtl.Items[e.Item].Tag;
 			tag.RemoteVariable = e.Label;
             listViewCtl.SelectedItems[0].Tag = tag;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -116,6 +117,106 @@ namespace Nexus.Tests
                 var saved = form.InternalModbusModel.Cast<DriverModel>().Single();
                 Assert.AreEqual(40u, saved.Reference);
                 Assert.AreEqual("Ia", saved.Cast<TagMetaData>().Single().Name);
+            }
+        }
+
+        [Test]
+        public void J4_VariableLinkedToAnItemOfThePickedServersTreeIsInTheModel()
+        {
+            string stubFile = Environment.GetEnvironmentVariable("OPC_STUB_FILE");
+            Environment.SetEnvironmentVariable("OPC_STUB_FILE", Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../../../stubs/OPC/OpcServers.xml"));
+            var model = new SelectVariablesModel { Elements = new ArrayList { new MatcherTag("FinalTemp", "Final temperature", "System.Single", null) } };
+            try
+            {
+                using (var form = new SelectVariables { Model = model, InternalModbusModel = new DriverModel() })
+                {
+                    form.Show();
+                    string listed = null;
+                    WhenShown(f => f is SelectServer, picker =>
+                    {
+                        listed = Get<ListView>(picker, "listViewCtl").Items[0].SubItems[1].Text;
+                        Call(picker, "selectBtn_Click", EventArgs.Empty);
+                    });
+                    Call(form, "browse_Click", EventArgs.Empty);
+                    Assert.AreEqual("Sim.Server.1", listed);
+                    Assert.AreEqual("Sim.Server.1", form.ServerName);
+
+                    var tree = Get<TreeView>(form, "browseTreeCtrl");
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0].Nodes[0];
+                    Call(form, "browseTreeCtrl_DoubleClick", EventArgs.Empty);
+                    Call(form, "listViewCtl_AfterLabelEdit", new LabelEditEventArgs(0));
+                    Assert.AreEqual("Furnace.Thermal.Temp", ((MatcherTag)Get<ListView>(form, "listViewCtl").Items[0].Tag).RemoteVariable, "an edit without a new label keeps the link");
+                    Assert.IsNull(((MatcherTag)model.MatcherTags[0]).RemoteVariable, "only OK writes to the model");
+                    Call(form, "okBtn_Click", EventArgs.Empty);
+
+                    Assert.AreEqual(DialogResult.OK, form.DialogResult);
+                    Assert.AreEqual("Furnace.Thermal.Temp", ((MatcherTag)model.MatcherTags[0]).RemoteVariable);
+                    Assert.AreEqual("Sim.Server.1", model.ServerId);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OPC_STUB_FILE", stubFile);
+            }
+        }
+
+        [Test]
+        public void J7_FrameRaisedThroughFrameReadHelperIsListed()
+        {
+            var frame = new Frame();
+            frame.Add(new ArrayList { new TagMetaData("Ia", "Current A", "System.Single", null, 1f) });
+            frame["Ia"] = 42f;
+            var form = new FrmActualRead();
+            form.Show();
+            try
+            {
+                var grid = Get<DataGridView>(form, "grdAllValues");
+                Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => "Ia".Equals(r.Cells[0].Value));
+                for (int i = 0; i < 200 && row() == null; i++)
+                {
+                    FrameReadHelper.Instance.AlertFrameRead(frame);
+                    Thread.Sleep(50);
+                    Application.DoEvents();
+                }
+                Assert.IsNotNull(row(), "no row for Ia");
+                Assert.AreEqual("42", row().Cells[1].Value);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Test]
+        public void J8_FactorsOkSavesTheMainWindowsModel()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(Model).Assembly.Location), "Nexus.model");
+            SettingsModel active = SharedSettings.Instance.ActiveSettingsModel;
+            var model = new Model();
+            SharedSettings.Instance.ActiveSettingsModel = model.Settings;
+            model.SelectVariables.Initialize();
+            try
+            {
+                File.Delete(file);
+                using (var main = new MainForm(model))
+                using (var read = new FrmActualRead { Owner = main })
+                {
+                    read.Show();
+                    WhenShown(f => f is FrmFactors, factors =>
+                    {
+                        Get<TextBox>(factors, "txtFactorIa").Text = "2";
+                        Call(factors, "btnFactorOk_Click", EventArgs.Empty);
+                    });
+                    Call(read, "btnFactors_Click", EventArgs.Empty);
+                    read.Close();
+                }
+                Assert.AreEqual(2f, model.Settings.FactorIa);
+                Assert.AreEqual(2f, Model.Load().Settings.FactorIa);
+            }
+            finally
+            {
+                File.Delete(file);
+                SharedSettings.Instance.ActiveSettingsModel = active;
             }
         }
     }
