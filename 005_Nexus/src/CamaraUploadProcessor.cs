@@ -379,7 +379,7 @@ namespace Nexus
         {
             // The private queue name carries the instance number, so several instances on one
             // machine use separate queues.
-            string queuePath = string.Format(@".\Private$\FMSPrivateQueueUploadFiles{0}", SharedSettings.Instance.ActiveSettingsModel.InstanceNumber);
+            string queuePath = string.Format(@".\Private$\FmsPrivateQueueUploadFiles{0}", SharedSettings.Instance.ActiveSettingsModel.InstanceNumber);
             //close the queue if we were already started
             if (_uploadQueue != null)
             {
@@ -418,7 +418,7 @@ namespace Nexus
                     // processes can read from it.
                     MessageQueueAccessControlEntry entry = new MessageQueueAccessControlEntry(new Trustee("Users", null, TrusteeType.Group),
                                                                                               MessageQueueAccessRights.FullControl);
-                    _uploadQueue.SetPermissions(entry);
+                    try { _uploadQueue.SetPermissions(entry); } catch (NotImplementedException) { } // Mono's System.Messaging has no queue permissions
                 }
             }
             catch (ThreadInterruptedException)

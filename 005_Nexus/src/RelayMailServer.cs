@@ -129,12 +129,14 @@ namespace Nexus
                 Zipfile.SetLevel(9);
                 try
                 {
-                    using (MessageEnumerator messageEnumerator = queue.GetMessageEnumerator2())
+                    using (MessageEnumerator messageEnumerator = queue.GetMessageEnumerator())
                     {
                         while (messageEnumerator.MoveNext())
                         {
 
                             Stream stream = messageEnumerator.Current.BodyStream;
+                            // Mono's System.Messaging hands a received body back positioned at its end.
+                            stream.Position = 0;
                             byte[] messageRelayCurrentBytes = new byte[stream.Length];
                             using (BinaryReader br = new BinaryReader(stream))
                                 br.Read(messageRelayCurrentBytes, 0, messageRelayCurrentBytes.Length);
@@ -201,11 +203,13 @@ namespace Nexus
                     // counter, which keeps entry names unique within the archive.
                     if (includeDiagnosticsQueue)
                     {
-                        using (MessageEnumerator messageEnumerator = _queueMessageRelayDiagnostics.GetMessageEnumerator2())
+                        using (MessageEnumerator messageEnumerator = _queueMessageRelayDiagnostics.GetMessageEnumerator())
                         {
                             while (messageEnumerator.MoveNext())
                             {
                                 Stream stream = messageEnumerator.Current.BodyStream;
+                                // Mono's System.Messaging hands a received body back positioned at its end.
+                                stream.Position = 0;
                                 byte[] messageRelayCurrentBytes = new byte[stream.Length];
                                 using (BinaryReader br = new BinaryReader(stream))
                                     br.Read(messageRelayCurrentBytes, 0, messageRelayCurrentBytes.Length);
@@ -531,11 +535,13 @@ namespace Nexus
                             int containsNoOfAttachments = 0;
                             long maxSizeInBytes = Convert.ToInt64(SharedSettings.Instance.ActiveSettingsModel.MailMaxSize * 1024 * 1024);
                             long addedAttachmentSizes = 0;
-                            using (MessageEnumerator messageEnumerator = _queueEMail.GetMessageEnumerator2())
+                            using (MessageEnumerator messageEnumerator = _queueEMail.GetMessageEnumerator())
                             {
                                 while (messageEnumerator.MoveNext())
                                 {
                                     Stream addAttachment = messageEnumerator.Current.BodyStream;
+                                    // Mono's System.Messaging hands a received body back positioned at its end.
+                                    addAttachment.Position = 0;
                                     byte[] bytearray = new byte[32768];
                                     // Labels must contain '_', as SendToMailQueue writes them
                                     // ("FMS_<guid>"). Without one, IndexOf returns -1 and
@@ -688,7 +694,7 @@ namespace Nexus
                         if (atLeastOneMessageSent)
                         {
                             //Clean e-mail queue of messages matching "deviceId"
-                            using (MessageEnumerator messageEnumerator = _queueEMail.GetMessageEnumerator2())
+                            using (MessageEnumerator messageEnumerator = _queueEMail.GetMessageEnumerator())
                             {
                                 while (messageEnumerator.MoveNext())
                                 {
@@ -902,7 +908,7 @@ namespace Nexus
                         new MessageQueueAccessControlEntry(
                             new Trustee("Users", null, TrusteeType.Group),
                             MessageQueueAccessRights.GenericWrite);
-                    queue.SetPermissions(usersWrite);
+                    try { queue.SetPermissions(usersWrite); } catch (System.NotImplementedException) { } // Mono's System.Messaging has no queue permissions
                 }
             }
             catch (ThreadInterruptedException)

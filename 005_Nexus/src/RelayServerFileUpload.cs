@@ -66,7 +66,7 @@ namespace Nexus
                     {
                         if (_messageQueue != null)
                         {
-                            using (MessageEnumerator en = _messageQueue.GetMessageEnumerator2())
+                            using (MessageEnumerator en = _messageQueue.GetMessageEnumerator())
                             {
                                 while (en.MoveNext())
                                 {
@@ -99,7 +99,7 @@ namespace Nexus
                         result.AsyncWaitHandle.WaitOne();
                         _messageQueue.EndPeek(result);
 
-                        using (MessageEnumerator msgEnumerator = _messageQueue.GetMessageEnumerator2())
+                        using (MessageEnumerator msgEnumerator = _messageQueue.GetMessageEnumerator())
                         {
                             string fileName = string.Empty;
                             int fileCount = 0;
@@ -108,10 +108,18 @@ namespace Nexus
 
                                 int numBytesToRead;
                                 string fileNameParam;
-                                using (BinaryReader bw = new BinaryReader(msgEnumerator.Current.BodyStream))
+                                uint messageCrc32;
+                                byte[] fileData;
+                                // Mono's System.Messaging hands a received body back positioned at its end.
+                                Stream body = msgEnumerator.Current.BodyStream;
+                                body.Position = 0;
+                                using (BinaryReader bw = new BinaryReader(body))
                                 {
                                     fileNameParam = bw.ReadString();
                                     numBytesToRead = bw.ReadInt32();
+                                    // The file itself follows, as CamaraUploadProcessor.SendToQueue writes it.
+                                    messageCrc32 = bw.ReadUInt32();
+                                    fileData = bw.ReadBytes(numBytesToRead);
                                     msgHandler.Send(new DiagnosticMsg(MsgType.Informative, string.Format("RelayServerFileUpload - fileName: {0} - numBytesToRead: {1}", fileNameParam, numBytesToRead), null));
                                 }
 
@@ -138,13 +146,11 @@ namespace Nexus
                                     ErrorReason localResult = ErrorReason.InvalidError;
                                     if (numBytesToRead != 0)
                                     {
-                                        uint messageCrc32 = 0;
                                         // File names containing extraneous the pipe "|" char caused the server to crash
                                         // sanitizing all incoming file names to be prior to being sent to the server
                                         List<string> strList = new List<string>(fileNameParam.Split('|')); // 0=>fileName, 1=>fileDate
                                         string sourceFileName = fileNameParam.Split('|')[0];
                                         fileName = Path.GetFileName(sourceFileName); // sanitized here
-                                        byte[] fileData = GetFileData(sourceFileName, ref messageCrc32);
                                         if (fileData != null)
                                         {
                                             strList[0] = fileName;
@@ -330,7 +336,7 @@ namespace Nexus
                 {
                     _messageQueue = MessageQueue.Create(queueName);
                     MessageQueueAccessControlEntry everyone = new MessageQueueAccessControlEntry(new Trustee("Users", null, TrusteeType.Group), MessageQueueAccessRights.FullControl);
-                    _messageQueue.SetPermissions(everyone);
+                    try { _messageQueue.SetPermissions(everyone); } catch (NotImplementedException) { } // Mono's System.Messaging has no queue permissions
                 }
             }
             catch (ThreadInterruptedException)
