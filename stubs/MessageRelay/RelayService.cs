@@ -173,27 +173,13 @@ namespace MessageRelayService
             {
                 return ErrorReason.ClientError;
             }
-            if (Crc32(data) != crc32)
+            if ((uint)new CRC32().GetCrc32(data) != crc32)
             {
                 return ErrorReason.TransferError;
             }
             // fileName is "name|date|category".
             File.WriteAllBytes(Path.Combine(_folder, "files", Path.GetFileName(fileName.Split('|')[0])), data);
             return ErrorReason.Success;
-        }
-
-        private static uint Crc32(byte[] data)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in data)
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++)
-                {
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-                }
-            }
-            return ~crc;
         }
     }
 }
