@@ -97,7 +97,7 @@ namespace Nexus.Tests
         public void PublishedValuesAreReadBackAtTheStartingRegister()
         {
             Model model = new Model();
-            model.Settings.InternalModbusPort = FreePort();
+            model.Settings.InternalModbusPort = TestRelay.FreePort();
             Models.PublisherModel publisher = model.PublisherModel;
             DriverModel block = new DriverModel { Reference = publisher.VariablesBlocks[0].StartingRegister, Editable = true };
             Frame frame = new Frame();
@@ -237,15 +237,6 @@ namespace Nexus.Tests
                 + "<Item Name='Temp' Value='" + temp + "' Type='R4'/></Branch></Server></OpcServers>");
             // A new time stamp for each write, however coarse the file system's clock.
             File.SetLastWriteTimeUtc(file, new DateTime(2020, 1, 1).AddMinutes(++_opcWrites));
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static bool Connects(int port)

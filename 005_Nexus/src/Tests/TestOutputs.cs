@@ -43,15 +43,6 @@ namespace Nexus.Tests
             Directory.Delete(_folder, true);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static bool WaitFor(Func<bool> done)
         {
             DateTime limit = DateTime.UtcNow.AddSeconds(20);
@@ -98,7 +89,7 @@ namespace Nexus.Tests
         [Test]
         public void J20_HeatSummaryStaysQueuedUntilTheHeatLogServiceAnswers()
         {
-            int port = FreePort();
+            int port = TestRelay.FreePort();
             _model.Settings.WebServicesServerName = "http://127.0.0.1:" + port + "/HeatMsgs/Log.asmx";
             MessageQueue queue = Recreate(@".\Private$\FMSPrivateQueue" + Instance);
             DBWriter writer = new ModelBuilder(_model).BuildDBWriter();
@@ -130,7 +121,7 @@ namespace Nexus.Tests
         [Test]
         public void J21_RawSamplesArriveInABatchOf300()
         {
-            int port = FreePort();
+            int port = TestRelay.FreePort();
             _model.Settings.WebServicesServerName = "http://127.0.0.1:" + port + "/HeatMsgs/Log.asmx";
             MessageQueue queue = Recreate(@".\Private$\FMSPrivateQueueUploadRaw" + Instance);
             var service = new HeatLogService(_folder);
@@ -196,7 +187,7 @@ namespace Nexus.Tests
         {
             string record = Path.Combine(_folder, "level2.txt");
             var service = new Level2Service(record);
-            int port = FreePort();
+            int port = TestRelay.FreePort();
             service.Start(port);
             var settings = (System.Configuration.SettingsBase)typeof(ExecuteCalc).Assembly.GetType("Nexus.Properties.Settings").GetProperty("Default").GetValue(null);
             settings["Nexus_RMDS_L2_WS_RMDS_L2_WS"] = "http://127.0.0.1:" + port + "/RMDS_L2_WS/RMDS_L2_WS.asmx";

@@ -44,10 +44,7 @@ namespace Nexus.Tests
         public void EngineReportsTheMissingMeterAndStopsItsThreads()
         {
             Model model = NewModel();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            model.Settings.PMPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            model.Settings.PMPort = TestRelay.FreePort();
 
             using (var form = new MainForm(model))
             {
