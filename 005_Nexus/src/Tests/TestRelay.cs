@@ -62,7 +62,7 @@ namespace Nexus.Tests
             for (int i = 0; i < 300; i++)
             {
                 string file = Directory.Exists(folder) ? Directory.GetFiles(folder, pattern).FirstOrDefault() : null;
-                if (file != null)
+                if (file != null && Closed(file))
                 {
                     return file;
                 }
@@ -70,6 +70,22 @@ namespace Nexus.Tests
             }
             Assert.Fail("nothing like " + pattern + " reached " + folder);
             return null;
+        }
+
+        // A writer still holding the file (the pickup folder's mail is written in parts) refuses a reader that shares nothing.
+        private static bool Closed(string file)
+        {
+            try
+            {
+                using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    return true;
+                }
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         private RelayModel Relay(IWebProxy proxy)
