@@ -131,6 +131,7 @@ namespace Nexus.Tests
             var raw = new ExecuteRaw(_model.Settings, writer.Handler);
             raw.Initialize();
             writer.Start();
+            string file;
             try
             {
                 for (int i = 0; i < 300; i++)
@@ -140,7 +141,7 @@ namespace Nexus.Tests
                     frame["HeatNumber"] = 77;
                     raw.Execute(frame);
                 }
-                Assert.IsTrue(WaitFor(() => Directory.GetFiles(_folder).Length == 1));
+                file = TestRelay.WaitForFile(_folder, "*.xml");
             }
             finally
             {
@@ -149,7 +150,7 @@ namespace Nexus.Tests
                 MessageQueue.Delete(queue.Path);
             }
             var set = new DataSet();
-            set.ReadXml(Directory.GetFiles(_folder)[0]);
+            set.ReadXml(file);
             DataRowCollection rows = set.Tables["Data"].Rows;
             Assert.AreEqual(300, rows.Count);
             Frame last = Helper.GenerateFrameFromXML((string)rows[299]["s"]).Frame;
@@ -169,9 +170,8 @@ namespace Nexus.Tests
             LocalStorageCSV.Instance.SendToCSV(file);
 
             string day = Path.Combine(_folder, "2024", "05", "09");
-            Assert.IsTrue(WaitFor(() => Directory.Exists(day) && Directory.GetFiles(day, "Heat-*.zip").Length == 1));
             string csv;
-            using (var zip = new ZipFile(Directory.GetFiles(day)[0]))
+            using (var zip = new ZipFile(TestRelay.WaitForFile(day, "Heat-*.zip")))
             using (var reader = new StreamReader(zip.GetInputStream(zip[0])))
             {
                 csv = reader.ReadToEnd();
