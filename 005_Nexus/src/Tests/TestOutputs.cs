@@ -141,7 +141,8 @@ namespace Nexus.Tests
                     frame["HeatNumber"] = 77;
                     raw.Execute(frame);
                 }
-                file = TestRelay.WaitForFile(_folder, "*.xml");
+                Assert.IsTrue(WaitFor(() => Directory.GetFiles(_folder).Length == 1));
+                file = TestRelay.WaitForFile(_folder, "*");
             }
             finally
             {
@@ -170,8 +171,9 @@ namespace Nexus.Tests
             LocalStorageCSV.Instance.SendToCSV(file);
 
             string day = Path.Combine(_folder, "2024", "05", "09");
+            Assert.IsTrue(WaitFor(() => Directory.Exists(day) && Directory.GetFiles(day, "Heat-*.zip").Length == 1));
             string csv;
-            using (var zip = new ZipFile(TestRelay.WaitForFile(day, "Heat-*.zip")))
+            using (var zip = new ZipFile(TestRelay.WaitForFile(day, "*")))
             using (var reader = new StreamReader(zip.GetInputStream(zip[0])))
             {
                 csv = reader.ReadToEnd();
