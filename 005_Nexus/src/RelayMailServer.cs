@@ -77,7 +77,7 @@ namespace Nexus
         //Stop the RequestProcess thread
         public void Stop()
         {
-            if (_thread != null)
+            if (_thread != null && _thread.IsAlive)
             {
                 _thread.Interrupt();
                 // Waits up to 15 seconds for the loop to notice the interrupt.

@@ -17,7 +17,7 @@ namespace Nexus.Tests
     [TestFixture, Apartment(ApartmentState.STA)]
     public class TestStart
     {
-        private static Model NewModel()
+        internal static Model NewModel()
         {
             var model = new Model();
             SharedSettings.Instance.ActiveSettingsModel = model.Settings;
@@ -101,6 +101,36 @@ namespace Nexus.Tests
                     ChannelServices.UnregisterChannel(ChannelServices.GetChannel("Nexus"));
                     DataUpdate.Instance.FlushSummaryFrames();
                 }
+            }
+        }
+
+        /// <summary>
+        /// J1: the main window as Program.Main builds it, shown and then closed as a user closes it,
+        /// stops what it started (the mail relay among them, never started without MailDataSentEnabled)
+        /// and frees the internal Modbus and Remoting ports.
+        /// </summary>
+        [Test]
+        public void ClosingTheMainWindowStopsItsServices()
+        {
+            bool loaded = SharedSettings.Instance.ModelLoaded;
+            Model model = Model.Load();
+            SharedSettings.Instance.ModelLoaded = true;
+            try
+            {
+                var form = new MainForm(model);
+                form.Show();
+                Application.DoEvents();
+                Assert.DoesNotThrow(form.Close);
+                foreach (int port in new[] { model.Settings.InternalModbusPort, 8085 })
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, port);
+                    Assert.DoesNotThrow(listener.Start, "port " + port + " still held");
+                    listener.Stop();
+                }
+            }
+            finally
+            {
+                SharedSettings.Instance.ModelLoaded = loaded;
             }
         }
 
