@@ -84,7 +84,7 @@ namespace Nexus
                 {
                     lock (_observers)
                     {
-                        _observers.Remove(observer);
+                        _observers.RemoveAll(o => ReferenceEquals(o, observer));
                     }
                 }
             }

@@ -1,4 +1,9 @@
+using System;
 using System.Data;
+using System.Reflection;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Threading;
 using MessageCore;
 using ModuleRelay;
 using NUnit.Framework;
@@ -63,6 +68,59 @@ namespace Nexus.Tests
             subject.Send(new byte[] { 2 });
 
             Assert.AreEqual(1, count);
+        }
+    
+        /// <summary>
+        /// J29: a module that ended without Detach leaves an observer whose address no longer
+        /// answers; a table relayed through MainForm's Remoting endpoints still reaches the live
+        /// observer, and the sender gets no error.
+        /// </summary>
+        [Test, Apartment(ApartmentState.STA)]
+        public void UnreachableObserverIsDroppedAndTheLiveOneStillReceives()
+        {
+            using (var form = new MainForm(TestStart.NewModel()))
+            {
+                typeof(MainForm).GetMethod("RegisterRemoting", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                var subject = (ISubject)Activator.GetObject(typeof(ISubject), "tcp://127.0.0.1:8085/Subject");
+                var relay = (IRelayServer)Activator.GetObject(typeof(IRelayServer), "tcp://127.0.0.1:8085/RelayServer");
+                int count = 0;
+                var live = new Client();
+                live.MessageArrived += message => count++;
+                try
+                {
+                    AppDomain module = AppDomain.CreateDomain("Ended module", null, AppDomain.CurrentDomain.SetupInformation);
+                    ((EndedModule)module.CreateInstanceAndUnwrap(typeof(EndedModule).Assembly.FullName, typeof(EndedModule).FullName)).AttachAndEnd();
+                    AppDomain.Unload(module);
+                    subject.Attach(live);
+                    DataTable dt = new DataTable("Relayed");
+                    dt.Columns.Add("HeatNumber", typeof(int));
+                    dt.Rows.Add(4711);
+                    dt.AcceptChanges();
+
+                    Assert.DoesNotThrow(() => relay.Send(FrameHandler.Serialize((Table)dt)));
+                    Assert.AreEqual(1, count);
+                }
+                finally
+                {
+                    subject.Detach();
+                    ChannelServices.UnregisterChannel(ChannelServices.GetChannel("Nexus"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A module in an AppDomain of its own: it attaches an observer to Nexus's Subject over its
+        /// own channel and ends, closing the channel, without Detach.
+        /// </summary>
+        public class EndedModule : MarshalByRefObject
+        {
+            public void AttachAndEnd()
+            {
+                var channel = new TcpChannel(TestRelay.FreePort());
+                ChannelServices.RegisterChannel(channel, false);
+                ((ISubject)Activator.GetObject(typeof(ISubject), "tcp://127.0.0.1:8085/Subject")).Attach(new Client());
+                ChannelServices.UnregisterChannel(channel);
+            }
         }
     }
 }
