@@ -69,7 +69,7 @@ namespace Nexus.Tests
 
             Assert.AreEqual(1, count);
         }
-    
+
         /// <summary>
         /// J29: a module that ended without Detach leaves an observer whose address no longer
         /// answers; a table relayed through MainForm's Remoting endpoints still reaches the live
