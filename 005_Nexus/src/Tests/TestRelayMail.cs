@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -53,6 +54,9 @@ namespace Nexus.Tests
                 finally
                 {
                     RelayMailServer.Instance.Stop();
+                    // The program starts the mail relay once: later tests get a new one, as a new start would.
+                    RelayMailServer.Instance.Dispose();
+                    typeof(RelayMailServer).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 }
             }
             finally

@@ -115,12 +115,18 @@ namespace Nexus.Tests
             bool loaded = SharedSettings.Instance.ModelLoaded;
             Model model = Model.Load();
             SharedSettings.Instance.ModelLoaded = true;
+            // Mono hands what Load and FormClosing raise to Application.ThreadException, or with no handler
+            // calls Application.Exit, which closes the form as if nothing had failed.
+            Exception raised = null;
+            ThreadExceptionEventHandler record = (sender, e) => raised = raised ?? e.Exception;
+            Application.ThreadException += record;
             try
             {
                 var form = new MainForm(model);
                 form.Show();
                 Application.DoEvents();
-                Assert.DoesNotThrow(form.Close);
+                form.Close();
+                Assert.IsNull(raised, raised?.ToString());
                 foreach (int port in new[] { model.Settings.InternalModbusPort, 8085 })
                 {
                     var listener = new TcpListener(IPAddress.Loopback, port);
@@ -130,6 +136,7 @@ namespace Nexus.Tests
             }
             finally
             {
+                Application.ThreadException -= record;
                 SharedSettings.Instance.ModelLoaded = loaded;
             }
         }
