@@ -50,7 +50,7 @@ namespace MessageCore
 					break;
 
 				case DataType.DateTime:
-					_writer.Write(((System.DateTime)data).ToString("MM-dd-yyyy HH:mm:ss.ff"));
+					_writer.Write(((System.DateTime)data).ToString("MM-dd-yyyy HH:mm:ss.ff", System.Globalization.CultureInfo.InvariantCulture));
 					break;
 
 				case DataType.Decimal:
