@@ -37,6 +37,9 @@ namespace MessageCore
 			}
 			set
 			{
+				Column old = (Column)_columns[index];
+				_hash.Remove(old.Name);
+				_hash[value.Name] = value;
 				_columns[index] = value;
 			}
 		} 		
@@ -52,6 +55,15 @@ namespace MessageCore
 			}
 			set
 			{
+				Column old = (Column)_hash[name];
+				if( old != null )
+				{
+					_columns[_columns.IndexOf(old)] = value;
+				}
+				else
+				{
+					_columns.Add(value);
+				}
 				_hash[name] = value;
 			}
 		}
