@@ -191,6 +191,10 @@ namespace MessageCore
 		#region SerializableMethods
 		public override void Serialize(Stream stream)
 		{
+			if (_dataLines.Count > UInt16.MaxValue)
+			{
+				throw new InvalidOperationException("A table cannot hold more than 65535 rows when serialized.") ;
+			}
 			// Code page 1252 must match Unserialize, or strings written here will not read back
 			// the same; each string is length-prefixed by BinaryWriter.
 			BinaryWriter bw = new BinaryWriter(stream, Encoding.GetEncoding(1252)) ;
@@ -200,8 +204,7 @@ namespace MessageCore
 			bw.Write(_operation) ;
 			// The column set is written before the rows because each row is read back against it.
 			_columns.Serialize(stream) ;
-			// The row count is written as UInt16, so more than 65535 rows wraps and the reader
-			// gets a wrong count.
+			// The row count is written as UInt16, so a serialized table holds at most 65535 rows.
 			bw.Write((UInt16)_dataLines.Count);
 			foreach(object dataLine in _dataLines)
 			{
