@@ -97,9 +97,9 @@ namespace Nexus
             {
                 if (frame[s] != null)
                 {
-                    // The input value must fit in a signed 16-bit integer, or Convert.ToInt16
-                    // throws OverflowException.
-                    short numberToTransform = Convert.ToInt16(frame[s], CultureInfo.InvariantCulture);
+                    // The input value is read as a 32-bit integer and only its low 16 bits are
+                    // kept, so unsigned 16-bit status words are accepted.
+                    short numberToTransform = unchecked((short)Convert.ToInt32(frame[s], CultureInfo.InvariantCulture));
                     foreach (BitmapVariable bitVar in _bitmapVariables[s])
                     {
                         // The value is shifted right by the bit index and the lowest bit kept. For
