@@ -124,6 +124,17 @@ namespace Nexus
 						// drifts and later sibling branches resolve under the wrong parent.
 						_server.ChangeBrowsePosition(OPCBROWSEDIRECTION.OPC_BROWSE_DOWN, s);
 						RecursiveBrowse(tn, 1);
+						ArrayList items;
+						_server.Browse(OPCBROWSETYPE.OPC_LEAF, out items);
+						if ((items != null) && (items.Count >= 1))
+						{
+							foreach (string v in items)
+							{
+								TreeNode tnItemChild = new TreeNode(v, 2, 3);
+								tnItemChild.Tag = _server.GetItemID(v);
+								tn.Nodes.Add(tnItemChild);
+							}
+						}
 						_server.ChangeBrowsePosition(OPCBROWSEDIRECTION.OPC_BROWSE_UP, "");
 						treeNodeCol.Add(tn);
 					}
@@ -162,7 +173,7 @@ namespace Nexus
 					ArrayList items;
 					// Leaves are read while still positioned inside child branch s, after its
 					// subtree has been walked, so they attach to tn rather than to the parent.
-					// Leaves of top-level branches without sub-branches are never collected.
+					// Leaves of top-level branches are collected by GetTree.
 					_server.Browse(OPCBROWSETYPE.OPC_LEAF, out items);
 					if ((items != null) && (items.Count >= 1))
 					{
