@@ -75,17 +75,22 @@ namespace Nexus
                     internalModelNodes = doc.SelectNodes("//DriverModel/Block");
                     if (internalModelNodes != null)
                     {
+                        XmlNodeList blockNodes = internalModelNodes;
                         foreach (XmlNode node in internalModelNodes)
                         {
                             // A Block without a Number attribute throws NullReferenceException
                             // here.
                             if (node.Attributes != null && node.Attributes["Number"].InnerText == blockToRead)
                             {
-                                // If no block matches, internalModelNodes stays the full list of
-                                // Block nodes, and each Block element is passed to GetTagMetaData.
+                                // If no block matches, internalModelNodes becomes an empty list
+                                // below, and no tags are added.
                                 internalModelNodes = node.ChildNodes;
                                 break;
                             }
+                        }
+                        if (internalModelNodes == blockNodes)
+                        {
+                            internalModelNodes = doc.CreateElement("Block").ChildNodes;
                         }
                     }
                 }
