@@ -220,6 +220,11 @@ namespace Nexus
                         ActivateUploadQueue();
                         return false;
                     }
+                    catch (NexusException)
+                    {
+                        ActivateUploadQueue();
+                        return false;
+                    }
                 }
             }
             return true;
@@ -429,7 +434,7 @@ namespace Nexus
             {
                 Diagnostic.Send(new DiagnosticMsg(MsgType.Critical, "CamaraUploadProcessor: FMSPrivateQueueUploadFile Queue failed: " + ex.Message, ex));
                 // On failure the queue stays null. The next send then throws NexusException, which
-                // is not a MessageQueueException and so ends the worker.
+                // is caught there so the queue is opened again and the files are kept.
                 _uploadQueue = null;
             }
 
