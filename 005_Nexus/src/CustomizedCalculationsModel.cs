@@ -58,10 +58,10 @@ public class CustomizedCalculationsModel : IEnumerable
 
             using StreamReader sr = new(path);
 
-            // Lines starting with '#' are skipped; each other line must be "tag=formula".
+            // Blank lines and lines starting with '#' are skipped; each other line must be "tag=formula".
             while (sr.ReadLine() is { } line)
             {
-                if (line.StartsWith("#"))
+                if (line.StartsWith("#") || string.IsNullOrWhiteSpace(line))
                 {
                     continue;
                 }
