@@ -129,9 +129,9 @@ namespace Nexus
         /// </summary>
         private void ReadStart()
         {
-            // A Thread object cannot be started twice. ReadStop clears this field, so each restart
-            // creates a fresh thread.
-            if (this._thread == null)
+            // A Thread object cannot be started twice. A fresh thread is created unless the current
+            // one has never been started.
+            if (this._thread == null || this._thread.ThreadState != ThreadState.Unstarted)
             {
                 this._thread = new Thread(new ThreadStart(this.ReadThread));
                 this._thread.Name = "EnergyModule Reader Thread";
