@@ -104,6 +104,7 @@ namespace Nexus
 
         void executeCalc_WatchDogStuckEvent(object sender, EventArgs e)
         {
+            if (this._reader == null) return;
             this._reader.DoReconnect();
             Diagnostic.Send(new DiagnosticMsg(MsgType.Warning, "OPC Restarted (Reason: OPC Watchdog)"));
         }
