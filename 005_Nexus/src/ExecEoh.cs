@@ -157,9 +157,6 @@ namespace Nexus
             if (isHeatNumberNew)
                 this._lastHeatNumber = heatNumber;
 
-            isHeatNumberNew = false;
-            isHeatNumber = false;
-            isExternalMWH = false;
             if (!endOfHeatPresent && !isHeatNumberNew && !isLadleHeatNew)
             {
                 Diagnostic.Send(new DiagnosticMsg(MsgType.Warning, "End of Heat is not being received. Heat summaries won't be generated."));
