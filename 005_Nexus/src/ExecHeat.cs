@@ -73,6 +73,8 @@ namespace Nexus
             _accumPX3RWI = 0;
             _totalAccumRWattHour = 0;
             _previousRWattHour = 0;
+            _numberOfChargesPX3 = 1;
+            _lastChargePX3 = 0;
         }
 
         #region Public Methods
