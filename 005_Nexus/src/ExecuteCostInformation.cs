@@ -75,7 +75,7 @@ namespace Nexus
 					SendDelayedMaterialUpdate(frame);
 					lastUpdateMade = currentUpdateMade;
 				}
-				else
+				else if (heatNumber == -1)
 				{
 					// Clearing the marker means the next frame with a valid heat and any marker
 					// other than zero is sent again.
