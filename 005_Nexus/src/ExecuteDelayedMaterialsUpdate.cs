@@ -303,6 +303,7 @@ namespace Nexus
 							insertMaterial = true;
 							m = mat;
 						}
+						break;
 					}
 				}
 
