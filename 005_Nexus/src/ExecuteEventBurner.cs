@@ -23,7 +23,7 @@ namespace Nexus
 		public ExecuteEventBurner(DBWriterEventHandler dbWriterHandler, float burnerGasThreshold, bool systemIsAlert)
 			: base(dbWriterHandler, systemIsAlert)
 		{
-            _lastBurnerValue = 0.0f;
+            _lastBurnerValue = float.NaN;
             _lastBurner = 0;
 
 			_burnerGasThreshold = burnerGasThreshold;
@@ -70,8 +70,8 @@ namespace Nexus
 			// Stores the change since the previous frame, not the reading, so a totalising gas
 			// value becomes a flow rate. With threshold 2 and a steady rise of 3 per frame, the
 			// average reaches 3 once the window fills.
-			_burnerQueue.Enqueue(Convert.ToSingle(
-				frame["BurnerGas"], CultureInfo.InvariantCulture) - _lastBurnerValue);
+			float currBurnerValue = Convert.ToSingle(frame["BurnerGas"], CultureInfo.InvariantCulture);
+			_burnerQueue.Enqueue(float.IsNaN(_lastBurnerValue) ? 0.0f : currBurnerValue - _lastBurnerValue);
 
 			_lastBurnerValue = Convert.ToSingle(
 				frame["BurnerGas"], CultureInfo.InvariantCulture);
@@ -87,6 +87,7 @@ namespace Nexus
 			if ((avgBurnerValue / _burnerQueue.Count) > _burnerGasThreshold)
             {
                 currBurner = 1;
+                _burnerLock = 0;
             }
             else
             {
