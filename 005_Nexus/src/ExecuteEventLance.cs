@@ -23,7 +23,7 @@ namespace Nexus
 		public ExecuteEventLance(DBWriterEventHandler dbWriterHandler, float lanceO2Threshold, bool systemIsAlert)
 			: base(dbWriterHandler, systemIsAlert)
 		{
-            _lastLanceValue = 0.0f;
+            _lastLanceValue = float.NaN;
 			_lanceO2Threshold = lanceO2Threshold;
 
 			_lanceQueue = new Queue();
@@ -64,8 +64,8 @@ namespace Nexus
                 _lanceQueue.Enqueue(0.0f);
 			// Queues the per-frame change in LanceO2, and the zero padding above keeps the divisor
 			// at queueSize.
-			_lanceQueue.Enqueue(Convert.ToSingle(
-				frame["LanceO2"], CultureInfo.InvariantCulture) - _lastLanceValue);
+			float currLanceValue = Convert.ToSingle(frame["LanceO2"], CultureInfo.InvariantCulture);
+			_lanceQueue.Enqueue(float.IsNaN(_lastLanceValue) ? 0.0f : currLanceValue - _lastLanceValue);
 			_lastLanceValue = Convert.ToSingle(
 				frame["LanceO2"], CultureInfo.InvariantCulture);
 
@@ -79,6 +79,7 @@ namespace Nexus
 			if ((avgLanceValue / _lanceQueue.Count) > _lanceO2Threshold)
             {
                 currLance = 1;
+                _lanceLock = 0;
             }
             else
             {
