@@ -318,15 +318,13 @@ namespace Nexus
             {
                 // garante a nullability e explicita o valor
                 float? buffer = FactorsBuffer[factor][i];
-                // Null samples count as 0, which pulls the average down.
-                float  value = 0;
+                // Null samples are skipped and do not enter the average.
                 if (buffer != null)
                 {
-                    value = (float)buffer;
+                    values.Add((float)buffer);
                 }
-                values.Add(value);
             }
-            float actual_value = values.Any() ? values.Average() : 1f;
+            float actual_value = values.Any() ? values.Average() : 0f;
 
             // Returns reference / average. For example a reference of 100 and an average of 98
             // give about 1.0204. An average of 0 gives 1, meaning no correction.
