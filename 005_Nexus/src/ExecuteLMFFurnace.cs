@@ -16,6 +16,7 @@ namespace Nexus
 
         public ExecuteLMFFurnace(bool systemIsAlert)
         {
+            this._systemIsAlert = systemIsAlert;
         }
 
         public void Execute(Frame frame)
@@ -54,7 +55,7 @@ namespace Nexus
             //Remove all Instances from the list.
             if (RemoveFromList.Count > 0)
             {
-                foreach (LMFHeat tr in RemoveFromList)
+                foreach (LMFHeat tr in RemoveFromList.ToArray())
                 {
                     LMFHeatsList.Remove(tr);
                     RemoveFromList.Remove(tr);
