@@ -119,6 +119,13 @@ namespace Nexus.Executors
                             }
                         }
                     }
+                    else
+                    {
+                        for (int i = 0; i < variable.InBinarySize; i++)
+                        {
+                            epb.Add(0);
+                        }
+                    }
                 }
                 // Each block is written from its own StartingRegister. An empty buffer is still
                 // passed on when no variable added bytes.
