@@ -356,7 +356,7 @@ namespace Nexus
 				int start90Percent = Convert.ToInt32(avgPrimaryCurrentValues.Length * 0.80);
 				int end90Percent = Convert.ToInt32(avgPrimaryCurrentValues.Length * 0.95);
 				float[] avgPrimaryCurrentLastValues = new float[end90Percent - start90Percent];
-				Array.Copy(avgPrimaryCurrentValues, start90Percent - 1, avgPrimaryCurrentLastValues, 0, avgPrimaryCurrentLastValues.Length);
+				Array.Copy(avgPrimaryCurrentValues, Math.Max(start90Percent - 1, 0), avgPrimaryCurrentLastValues, 0, avgPrimaryCurrentLastValues.Length);
 				CalculationsHelper.GetStandardDeviation(avgPrimaryCurrentLastValues);
 				// An empty slice gives a foamy slag value of 0 instead of dividing by zero.
 				if (avgPrimaryCurrentLastValues.Length == 0)
