@@ -52,6 +52,11 @@ namespace Nexus
 
         private void ProcessFrames(Frame frame)
         {
+            if (grdAllValues.InvokeRequired)
+            {
+                grdAllValues.Invoke((MethodInvoker)(() => ProcessFrames(frame)));
+                return;
+            }
             // The first frame builds every row. Later frames only overwrite values, so the table
             // never gains or loses rows.
             if (_firstScan)
@@ -205,7 +210,7 @@ namespace Nexus
             {
                 var hookupValue = _itemsToDisplay.Rows.Cast<DataRow>()
                     .FirstOrDefault(r => r["Name"] != null && r["Name"].ToString().Equals("Hookup"))?["Value"];
-                if (hookupValue != null)
+                if (hookupValue != null && hookupValue != DBNull.Value)
                 {
                     // Convert.ToInt16 throws if the Hookup value is not an integer text in range.
                     Hookup = Convert.ToInt16(hookupValue.ToString());
@@ -304,7 +309,7 @@ namespace Nexus
             if (hookupRow != null)
             {
                 var valueCell = grdAllValues.Rows[hookupRow.Index].Cells[1];
-                if (valueCell.Value != null)
+                if (valueCell.Value != null && valueCell.Value != DBNull.Value)
                 {
                     hookupSettingCode = Convert.ToInt16(valueCell.Value);
                     // The code is used as a key, so a code with no entry for the active meter
