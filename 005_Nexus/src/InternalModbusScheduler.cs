@@ -285,6 +285,10 @@ namespace Nexus
 					_timer.Dispose();
 					_timer = null;
 				}
+				if (_thread != null)
+				{
+					Stop();
+				}
 				if (_event != null)
 				{
 					_event.Close();
