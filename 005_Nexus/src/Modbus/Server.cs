@@ -98,6 +98,7 @@ namespace Nexus.Modbus
 		{
 			// Setting the event lets Run return, and StopSlave closes the sockets so Listen
 			// unblocks; the loop below then waits for the thread to finish.
+			_isRunning = false;
 			_resetEvent.Set();
 
 			StopSlave();
@@ -245,6 +246,11 @@ namespace Nexus.Modbus
 			{
 				if (disposing)
 				{
+					if (_thread != null && _thread.IsAlive)
+					{
+						Stop();
+					}
+
 					_modbusSlave?.Dispose();
 					_resetEvent?.Dispose();
 				}
