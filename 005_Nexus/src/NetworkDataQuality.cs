@@ -107,7 +107,7 @@ namespace Nexus
                 // samples of 100 kW at a 1 s scan give 1000 Wh. Against a 1000 Wh rise, that is
                 // 100%. Equal min and max yield 0 instead of dividing by zero.
                 f["NQ_ObservedEnergyPercent"] = (NQ_MaxRWattHour == 0 && NQ_MinRWattHour == 0) || NQ_MaxRWattHour == NQ_MinRWattHour ? 0.0 : 100 * (kWhToWattHourFactor * NQ_ObservedkWTot * _scanTime) / (NQ_MaxRWattHour - NQ_MinRWattHour);
-                f["NQ_EstimatedEnergyPercent"] = (NQ_MaxRWattHour == 0 && NQ_MinRWattHour == 0) || NQ_MaxRWattHour == NQ_MinRWattHour ? 0.0 : 100 * (kWhToWattHourFactor * NQ_CompensatedkWTot * _scanTime) / (NQ_MaxRWattHour - NQ_MinRWattHour);
+                f["NQ_EstimatedEnergyPercent"] = (NQ_MaxRWattHour == 0 && NQ_MinRWattHour == 0) || NQ_MaxRWattHour == NQ_MinRWattHour ? 0.0 : 100 * (kWhToWattHourFactor * NQ_CompensatedkWTot) / (NQ_MaxRWattHour - NQ_MinRWattHour);
                 // For example, 100 samples at a nominal 1 s over 125 s elapsed give 80%. Math.Max
                 // keeps the divisor at least 1.
                 f["NQ_NetworkEfficiency"] = 100 * (NQ_TotalSamples * _scanTime) / Math.Max(NQ_TotalScanTime, 1);
