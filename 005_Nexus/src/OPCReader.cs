@@ -70,7 +70,7 @@ namespace Nexus
         /// </summary>
         public OPCReader()
         {
-            // _indexTable holds the client handles that RemoveItems later passes to the group.
+            // _indexTable holds the server handles that RemoveItems later passes to the group.
             _indexTable = new System.Collections.ArrayList();
             _frame = new Frame();
             _frame.ValueArray = new System.Collections.ArrayList();
@@ -234,7 +234,6 @@ namespace Nexus
                     // OnGroupDataChange finds the slot to write; VT_EMPTY asks for the server's
                     // own data type.
                     opcItemDefinitionList.Add(new OPC.OPCItemDef(matcherTag.RemoteVariable, true, valueArrayIndex, VarEnum.VT_EMPTY));
-                    _indexTable.Add(valueArrayIndex);
                 }
                 //Create array element to iterate through when we need to update these items.
                 //The Null allows for us to have a place holder that will iterate step by step
@@ -284,6 +283,10 @@ namespace Nexus
                         {
                             Diagnostic.Send(new DiagnosticMsg(MsgType.Warning,
                                 "Unable to add an OPC variable (" + itemsArr[items].ItemID + ") - error: (" + result.Error.ToString(CultureInfo.InvariantCulture) + ")", null));
+                        }
+                        else
+                        {
+                            _indexTable.Add(result.HandleServer);
                         }
                     }
                 }

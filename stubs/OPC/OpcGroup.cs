@@ -34,6 +34,7 @@ namespace OPC
     public class OPCItemResult
     {
         public int Error;
+        public int HandleServer;
     }
 
     public class OPCItemState
@@ -102,7 +103,8 @@ namespace OPC
                     }
                     else
                     {
-                        _items.Add(new Item { Def = items[i], HandleServer = _nextHandle++ });
+                        results[i].HandleServer = _nextHandle++;
+                        _items.Add(new Item { Def = items[i], HandleServer = results[i].HandleServer });
                         continue;
                     }
                     errors += (errors == null ? "Items not added: " : ", ") + items[i].ItemID;
