@@ -97,7 +97,7 @@ namespace Nexus
             {
                 TreeNode modbusMap = this.tvModbusMap.Nodes[0];
                 TreeNode[] lista = modbusMap.Nodes.Find(this.txtBlockAddress.Text, true);
-                if( lista.Length == 0 )
+                if( lista.Length == 0 && this.tvSelectedBlock.Nodes.Find(this.txtBlockAddress.Text, false).Length == 0 )
                 {
                     DriverModel block = new DriverModel();
                     block.Reference = blockRef;
@@ -346,7 +346,17 @@ namespace Nexus
         /// <param name="e"></param>
         private void txtFilter_TextChanged(object sender, EventArgs e)
         {
-            SetMatcherTags(_immodel, _opcModel, this.txtFilter.Text);
+            SetMatcherTags(CurrentModbusModel(), _opcModel, this.txtFilter.Text);
+        }
+
+        private ArrayList CurrentModbusModel()
+        {
+            ArrayList models = new ArrayList();
+            foreach (TreeNode node in tvModbusMap.Nodes[0].Nodes)
+                if (node.Tag is DriverModel) models.Add(node.Tag);
+            foreach (TreeNode node in tvSelectedBlock.Nodes)
+                if (node.Tag is DriverModel) models.Add(node.Tag);
+            return models;
         }
 
         /// <summary>
