@@ -2,6 +2,7 @@ using MessageCore;
 using NexusClient;
 using SecurityCore;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Messaging;
@@ -65,10 +66,9 @@ namespace Nexus
         public void Start()
         {
             // The thread object is created once, and it only starts when mail sending is enabled.
-            if (_thread == null)
-                _thread = new Thread(ReaderThread);
-            else if (_thread.IsAlive == true)
+            if (_thread != null && _thread.IsAlive == true)
                 throw new NexusException("Thread already started.");
+            _thread = new Thread(ReaderThread);
             _thread.Name = "Relay Mail Server";
             if (SharedSettings.Instance.ActiveSettingsModel.MailDataSentEnabled)
                 _thread.Start();
@@ -201,7 +201,7 @@ namespace Nexus
                     // This runs even when the first loop stopped at the limit, so smaller
                     // diagnostics messages can still fill the remaining budget. They share the
                     // counter, which keeps entry names unique within the archive.
-                    if (includeDiagnosticsQueue)
+                    if (includeDiagnosticsQueue && _queueMessageRelayDiagnostics != null)
                     {
                         using (MessageEnumerator messageEnumerator = _queueMessageRelayDiagnostics.GetMessageEnumerator())
                         {
@@ -353,11 +353,11 @@ namespace Nexus
                         if (!File.Exists(_rsaPublicKeyLocation))
                         {
                             Diagnostic.Send(new DiagnosticMsg("Encryption key for mail not found, contact SYNOLIO, mail messages will not be sent without it"));
-                            Wait(60000);
+                            running = Wait(60000);
                             continue;
                         }
                         SendMails();
-                        Wait(10000);
+                        running = Wait(10000);
                     }
                     catch (ThreadInterruptedException)
                     {
@@ -499,6 +499,7 @@ namespace Nexus
                         bool containsAllDifferentAttachments = false;
                         string deviceId = string.Empty;
                         bool atLeastOneMessageSent = false;
+                        List<string> sentMessageIds = new List<string>();
                         try
                         {
                             // UseDefaultCredentials must be set before Credentials, because its
@@ -524,7 +525,7 @@ namespace Nexus
                             }
 
                             // Any encryption type above zero turns SSL on.
-                            smtpServer.EnableSsl = SharedSettings.Instance.ActiveSettingsModel.MailEncryptationType > 0;
+                            smtpServer.EnableSsl = !SharedSettings.Instance.ActiveSettingsModel.MailSaveEmails && SharedSettings.Instance.ActiveSettingsModel.MailEncryptationType > 0;
                             mail.To.Add(new MailAddress(SharedSettings.Instance.ActiveSettingsModel.MailReceiptAddress));
                             mail.From = new MailAddress(SharedSettings.Instance.ActiveSettingsModel.MailFurnaceEmailAddress, SharedSettings.Instance.ActiveSettingsModel.MailSenderName);
                             // The subject is the furnace id followed by the UTC time in
@@ -559,7 +560,7 @@ namespace Nexus
                                     {
                                         containsAllDifferentAttachments = true;
                                     }
-                                    if (!containsAllDifferentAttachments)
+                                    if (!containsAllDifferentAttachments && (addedAttachmentSizes + addAttachment.Length) <= maxSizeInBytes)
                                     {
                                         int amountRead;
 
@@ -613,6 +614,7 @@ namespace Nexus
                                                     break;
                                             }
                                             containsNoOfAttachments++;
+                                            sentMessageIds.Add(messageEnumerator.Current.Id);
                                         }
                                     }
                                     // An e-mail holds at most five data attachments, one per slot,
@@ -698,7 +700,7 @@ namespace Nexus
                             {
                                 while (messageEnumerator.MoveNext())
                                 {
-                                    if (messageEnumerator.Current.Label.Substring(messageEnumerator.Current.Label.IndexOf('_')) == deviceId)
+                                    if (messageEnumerator.Current.Label.Substring(messageEnumerator.Current.Label.IndexOf('_')) == deviceId && sentMessageIds.Contains(messageEnumerator.Current.Id))
                                     {
                                         messageEnumerator.RemoveCurrent();
                                         messageEnumerator.Reset();
