@@ -267,10 +267,9 @@ namespace Nexus
         /// </summary>
         public void Start()
         {
-            if (_thread == null)
-                _thread = new Thread(ReaderThreadMkII);
-            else if (_thread.IsAlive)
+            if (_thread != null && _thread.IsAlive)
                 throw new NexusException("Thread already started.");
+            _thread = new Thread(ReaderThreadMkII);
 
             _thread.Name = @"Relay Server";
             _thread.Start();
