@@ -130,6 +130,10 @@ namespace Nexus
             _log.Url = _url.ToString();
 
             // CITES-2596 - User Authentication 
+            if (!string.IsNullOrEmpty(_userName))
+            {
+                _log.Credentials = new NetworkCredential(_userName, _password, _domain);
+            }
             if (UseSecureProxy)
             {
                 _log.Proxy = SecureProxy;
