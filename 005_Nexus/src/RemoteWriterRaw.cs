@@ -134,6 +134,10 @@ namespace Nexus
 		{
 			_log = new Nexus.HeatMsgs.Log();
 			_log.Url = this._url.ToString();
+			if (!string.IsNullOrEmpty(_userName))
+			{
+				_log.Credentials = new NetworkCredential(_userName, _password, _domain);
+			}
 			if (UseSecureProxy) 
 			{
 				_log.Proxy = SecureProxy;
@@ -253,11 +257,15 @@ namespace Nexus
 														{
 															Diagnostic.Send(new DiagnosticMsg(MsgType.Critical, "RemoteWriterRaw: Upload Queue failure: " + error.Message, error));
 															this.ActivateUploadQueue();
+															this.RequeueFrames(dtData);
+															break;
 														}
 														catch (NexusException error)
 														{
 															Diagnostic.Send(new DiagnosticMsg(MsgType.Critical, "RemoteWriterRaw: (ExecuteThread - NexusException) " + error.Message, error));
 															this.ActivateUploadQueue();
+															this.RequeueFrames(dtData);
+															break;
 														}
 													}
 												}
@@ -476,6 +484,15 @@ namespace Nexus
             finally
             {
                 xmlData.Close();
+            }
+        }
+
+        /// Minor utility function to put frames back into the memory queue
+        private void RequeueFrames(DataTable dtData)
+        {
+            foreach (DataRow row in dtData.Rows)
+            {
+                this._memoryRawQueue.Enqueue(System.Text.Encoding.UTF8.GetBytes((string)row[0]));
             }
         }
 
