@@ -206,6 +206,7 @@ namespace Nexus
 					if (dlg.ShowDialog(this) == DialogResult.OK)
 					{
 						item.SubItems[1].Text = dlg.ScaleValue.ToString(CultureInfo.CurrentCulture);
+						((TagMetaData)item.Tag).Scale = dlg.ScaleValue;
 					}
 				}
 			}
