@@ -60,7 +60,7 @@ namespace Nexus
         private ModBusReader _reader;
         /// <summary>
         /// Maps tag name to its index in _dataTypes and frame.ValueArray. Add throws on a duplicate
-        /// tag name, which the outer catch of ReaderThread reports without reaching the read loop.
+        /// tag name, which ReaderThread reports and then returns without reaching the read loop.
         /// </summary>
         private readonly Dictionary<string, int> _nameArray = new Dictionary<string, int>();
 
@@ -95,7 +95,15 @@ namespace Nexus
             for (int i = 0; i < _dataTypes.Count; i++)
             {
                 TagMetaData d = (TagMetaData)_dataTypes[i];
-                _nameArray.Add(d.Name, i);
+                try
+                {
+                    _nameArray.Add(d.Name, i);
+                }
+                catch (ArgumentException e)
+                {
+                    Diagnostic.Send(new DiagnosticMsg(MsgType.Fatal, "Scheduler: duplicate tag name \"" + d.Name + "\" (" + e.Message + ")", e));
+                    return;
+                }
                 values.Add(null);
             }
 
