@@ -517,7 +517,7 @@ namespace Nexus
 				return;
 			}
 			// Only nodes with a Tag, the variable name, can be linked; nodes without a Tag cannot.
-			if (browseTreeCtrl.SelectedNode.Tag != null)
+			if (browseTreeCtrl.SelectedNode.Tag != null && listViewCtl.SelectedItems.Count > 0)
 			{
 				listViewCtl.SelectedItems[0].Text = ((string)browseTreeCtrl.SelectedNode.Tag);
                 MatcherTag tag = (MatcherTag)listViewCtl.SelectedItems[0].Tag;
@@ -533,7 +533,7 @@ namespace Nexus
 				MessageBox.Show("Please Select a node from the list control beside this control.", "Invalid Selection Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return;
 			}
-			if (browseTreeCtrl.SelectedNode.Tag != null)
+			if (browseTreeCtrl.SelectedNode != null && browseTreeCtrl.SelectedNode.Tag != null)
 			{
 				listViewCtl.SelectedItems[0].Text = ((string)browseTreeCtrl.SelectedNode.Tag);
                 MatcherTag tag = (MatcherTag)listViewCtl.SelectedItems[0].Tag;
@@ -546,7 +546,7 @@ namespace Nexus
 		{
 			// Rows built by InitializeListView always have two columns: the link text and the
 			// description.
-			if(listViewCtl.SelectedItems[0].SubItems.Count > 1)
+			if(listViewCtl.SelectedItems.Count > 0 && listViewCtl.SelectedItems[0].SubItems.Count > 1)
 			{
 				listViewCtl.SelectedItems[0].Text = null;
 				MatcherTag tag = (MatcherTag)listViewCtl.SelectedItems[0].Tag;
