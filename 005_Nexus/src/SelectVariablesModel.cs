@@ -72,6 +72,9 @@ namespace Nexus
       bool found;
 		  // find tags that are defined but no longer exist
 		  ArrayList deletedlist = new ArrayList();
+      if (_matcherTags == null) {
+        _matcherTags = new ArrayList();
+      }
       foreach (MatcherTag matcherTag in _matcherTags) {
         found = false;
 			  foreach (TagMetaData tagMetaData in opcTags) {
