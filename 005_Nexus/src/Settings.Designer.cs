@@ -394,31 +394,31 @@ namespace Nexus {
 
         private void button1_Click(object sender, EventArgs e)
         {
-            folderDialog.ShowDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             setPath(folderDialog.SelectedPath, this.txtPath1);
         }
 
         private void button2_Click(object sender, EventArgs e)
         {
-            folderDialog.ShowDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             setPath(folderDialog.SelectedPath, this.txtPath2);
         }
 
         private void button3_Click(object sender, EventArgs e)
         {
-            folderDialog.ShowDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             setPath(folderDialog.SelectedPath, this.txtPath3);
         }
 
         private void button4_Click(object sender, EventArgs e)
         {
-            folderDialog.ShowDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             setPath(folderDialog.SelectedPath, this.txtPath4);
         }
 
         private void button5_Click(object sender, EventArgs e)
         {
-            folderDialog.ShowDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             setPath(folderDialog.SelectedPath, this.txtPath5);    
         }
 
