@@ -162,7 +162,7 @@ namespace Nexus
 
 
             this._model.InternalWatchdog = this.ckbInternalWatchdog.Checked;
-            this._model.OverloadPercent = Single.Parse(this.txtOverloadPercent.Text, CultureInfo.InvariantCulture);
+            this._model.OverloadPercent = Single.Parse(this.txtOverloadPercent.Text, CultureInfo.CurrentCulture);
             this._model.RabbitEnabled = this.ckbRabbitEnabled.Checked;
             this._model.RabbitIPAddress = this.txtRabbitIP.Text;
             this._model.RabbitPort = int.Parse(this.txtRabbitPort.Text);
@@ -199,10 +199,10 @@ namespace Nexus
             this._model.MailSenderName = this.txtMailSenderName.Text;
             this._model.MailFurnaceEmailAddress = this.txtMailSenderAddress.Text;
             this._model.MailFrequency = Convert.ToInt32(this.cmbMailFrequency.SelectedValue);
-            this._model.MailMaxSize = Convert.ToDouble(this.txtMailMaxSize.Text, CultureInfo.InvariantCulture);
+            this._model.MailMaxSize = Convert.ToDouble(this.txtMailMaxSize.Text, CultureInfo.CurrentCulture);
             this._model.MailReceiptAddress = this.txtMailRecipientAddress.Text;
 
-            this._model.Level2IntervalTimer = Convert.ToSingle(this.txtLevel2TimerInterval.Text, CultureInfo.InvariantCulture);
+            this._model.Level2IntervalTimer = Convert.ToSingle(this.txtLevel2TimerInterval.Text, CultureInfo.CurrentCulture);
 
             this._model.SystemIsAlert = this.ckbAlertSystem.Checked;
             this._model.SystemIsPX1 = this.ckbSystemIsPX1.Checked;
