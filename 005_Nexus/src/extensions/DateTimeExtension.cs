@@ -15,9 +15,8 @@ namespace Nexus.extensions
       // ensure the timestamp is in UTC
       if (dateTime.Kind != DateTimeKind.Utc)
       {
-        // SpecifyKind only relabels the value and never converts it; a local 10:00 comes out as
-        // 10:00+00:00.
-        dateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
+        // Local values are converted to UTC; unspecified values are only relabelled as UTC.
+        dateTime = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
       }
 
       return dateTime.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'sszzz");
@@ -27,15 +26,15 @@ namespace Nexus.extensions
     {
       if (removeMinutesAndSeconds)
 			{
-        // The new DateTime has Kind Unspecified and is then relabelled as UTC below; for example
+        // The new DateTime keeps the source Kind and is then brought to UTC below; for example
         // 14:37:22 becomes 14:00:00.
-        dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0);
+        dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0, dateTime.Kind);
 			}
 
       // ensure the timestamp is in UTC
       if (dateTime.Kind != DateTimeKind.Utc)
       {
-        dateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
+        dateTime = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
       }
 
       // The 'Z' is literal text, so the output always claims UTC whatever the source kind was.
