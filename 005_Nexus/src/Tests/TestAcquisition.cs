@@ -93,8 +93,9 @@ namespace Nexus.Tests
         /// J12/J13: the publisher's block in the internal slave, read back by the internal scheduler
         /// from its StartingRegister.
         /// </summary>
-        [Test]
-        public void PublishedValuesAreReadBackAtTheStartingRegister()
+        [TestCase(true)]
+        [TestCase(false)]
+        public void PublishedValuesAreReadBackAtTheStartingRegister(bool withAvgSecI)
         {
             Model model = new Model();
             model.Settings.InternalModbusPort = TestRelay.FreePort();
@@ -103,13 +104,15 @@ namespace Nexus.Tests
             Frame frame = new Frame();
             foreach (Models.PublishVariable variable in publisher.VariablesBlocks[0].Variables)
             {
-                frame.Add(new[] { new TagMetaData(variable.Origin, "", variable.DataType, null, 1f) });
+                if (withAvgSecI || variable.Origin != "AvgSecI")
+                    frame.Add(new[] { new TagMetaData(variable.Origin, "", variable.DataType, null, 1f) });
                 bool isFloat = variable.DataType == "System.Single";
                 block.AddTag(new TagMetaData("Read" + variable.Origin, "", isFloat ? "System.Single" : "System.UInt16", null, 1f, isFloat ? Transformation.F7 : Transformation.None));
             }
             model.InternalModbusModelList = new ArrayList { block };
             frame["kWtot"] = 540000f;
-            frame["AvgSecI"] = 42.5f;
+            if (withAvgSecI)
+                frame["AvgSecI"] = 42.5f;
             frame["MWH"] = 12.25f;
             frame["FurnaceTap"] = (byte)7;
 
@@ -131,7 +134,7 @@ namespace Nexus.Tests
             }
             Frame read = arrange.CloneFrame();
             Assert.AreEqual(540000f, read["ReadkWtot"]);
-            Assert.AreEqual(42.5f, read["ReadAvgSecI"]);
+            Assert.AreEqual(withAvgSecI ? 42.5f : 0f, read["ReadAvgSecI"]);
             Assert.AreEqual(12.25f, read["ReadMWH"]);
             Assert.AreEqual((ushort)7, read["ReadFurnaceTap"]);
         }

@@ -181,6 +181,41 @@ namespace Nexus.Tests
         }
 
         [Test]
+        public void BlankLinesInTheFormulaFileAreSkipped()
+        {
+            string file = Path.Combine(TestContext.CurrentContext.TestDirectory, "CustomCalculations.txt");
+            string shipped = File.ReadAllText(file);
+            File.WriteAllText(file, shipped + "\n\n");
+            try
+            {
+                Assert.AreEqual(1, Builder.BuildCustomizedCalculationsModel().Count);
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+            }
+        }
+
+        [Test]
+        public void ANewHeatNumberEndsTheHeatOnceTheFurnaceHasRun()
+        {
+            var eoh = new ExecEoh(false, false, false, false);
+            Frame frame = _arrange.CloneFrame();
+            frame["HeatNumber"] = 4711;
+            eoh.Execute(frame);
+            DateTime start = DateTime.UtcNow;
+            eoh.SetFurnaceStatus(true, start);
+            eoh.SetFurnaceStatus(true, start.AddMinutes(11));
+            eoh.Execute(frame);
+            Assert.IsFalse(eoh.IsEohActive);
+
+            frame["HeatNumber"] = 4712;
+            eoh.Execute(frame);
+
+            Assert.IsTrue(eoh.IsEohActive);
+        }
+
+        [Test]
         public void CostTableIsSentOncePerNewUpdateMarker()
         {
             var received = new List<Table>();
@@ -195,7 +230,7 @@ namespace Nexus.Tests
             frame["CostO2"] = 1.25f;
             try
             {
-                foreach (int marker in new[] { 1, 1, 2 })
+                foreach (int marker in new[] { 1, 1, 1, 2 })
                 {
                     frame["CostInfoUpdateMade"] = marker;
                     frame["CostElectricity"] = 10f * marker;

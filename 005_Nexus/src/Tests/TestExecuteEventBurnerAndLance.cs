@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using NUnit.Framework;
 
@@ -90,6 +91,35 @@ namespace Nexus.Tests
 
             // Now kick the event
             Assert.AreEqual("LO2Off", ele.ProcessEvent(f), "Lance should be OFF");
+        }
+
+        /// <summary>
+        /// Both readings are totals: one that already counts when the events start is no flow, and
+        /// one-frame dips between frames of flow do not add up to an end of flow.
+        /// </summary>
+        [Test]
+        public void OnlyTheFlowOfTheTotalsSwitchesTheEvents()
+        {
+            f = CreateFrame();
+            ExecuteEventBurner peb = new ExecuteEventBurner(null, 100, false);
+            ExecuteEventLance ele = new ExecuteEventLance(null, 100, false);
+            var events = new List<string>();
+            float total = 50000;
+            // 20 frames of 200 per frame, then every other frame gives nothing; the flow is on from
+            // the 8th frame of 200.
+            for (int n = 0; n < 100; n++)
+            {
+                f["BurnerGas"] = total;
+                f["LanceO2"] = total;
+                foreach (string e in new[] { peb.ProcessEvent(f), ele.ProcessEvent(f) })
+                {
+                    if (e != null)
+                        events.Add(n + " " + e);
+                }
+                total += (n < 20 || n % 2 == 1) ? 200 : 0;
+            }
+
+            CollectionAssert.AreEqual(new[] { "8 BrnOn", "8 LO2On" }, events);
         }
     }
 }

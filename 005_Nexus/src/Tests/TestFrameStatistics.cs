@@ -1364,6 +1364,20 @@ namespace Nexus.Tests
 		}
 
 
+		/// <summary>
+		/// A DC furnace's heat without primary current samples still gets its summary.
+		/// </summary>
+		[Test]
+		public void Test_FoamySlagForDC_NoCurrentSamples()
+		{
+			FrameStatistics stats = CreateFrameStatistics("FoamySlag", OType.ReserveOnly);
+
+			Frame results = stats.GetSummary(true, new float[0]);
+
+			Assert.AreEqual(0, results["FoamySlag"], "FoamySlag is not 0 without current samples");
+		}
+
+
 		// ***************************************************************
 		// Nothing Tests
 
