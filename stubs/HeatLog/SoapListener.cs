@@ -1,6 +1,6 @@
 // Part of the stand-ins for the SOAP web services Nexus calls (HeatMsgs/Log.asmx in stubs/HeatLog,
 // RMDS_L2_WS.asmx in stubs/Level2), written for this project: an HttpListener on 127.0.0.1 that
-// reads the SOAP 1.1 document/literal requests the proxies of 005_Nexus/src/WebReferences send
+// reads the SOAP 1.1 document/literal requests the proxies of Nexus/src/WebReferences send
 // (namespace http://tempuri.org/, SOAPAction "http://tempuri.org/<Method>") and answers them.
 
 using System;

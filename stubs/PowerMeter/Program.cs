@@ -2,7 +2,7 @@
 // for this project.
 //   PowerMeter <port> <map.xml> <values file>
 // serves, on 127.0.0.1:<port>, the holding registers of the blocks of a meter map (the DriverModel
-// XML of 005_Nexus, e.g. Nexus1252Map.xml) filled with the values the values file gives by name.
+// XML of Nexus, e.g. Nexus1252Map.xml) filled with the values the values file gives by name.
 // It runs until it is killed.
 
 using System;
