@@ -44,7 +44,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J10: the shipped meter map's two blocks (100, 200) decoded into the frame.
+        /// The shipped meter map's two blocks (100, 200) decoded into the frame.
         /// </summary>
         [Test]
         public void MeterFrameHoldsTheDecodedValues()
@@ -68,7 +68,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J10: a meter that goes away gets the fault bit (bit 0) of UDFDriver1 set in the next frame.
+        /// A meter that goes away gets the fault bit (bit 0) of UDFDriver1 set in the next frame.
         /// </summary>
         [Test]
         public void LostMeterSetsTheFaultBit()
@@ -90,7 +90,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J12/J13: the publisher's block in the internal slave, read back by the internal scheduler
+        /// The publisher's block in the internal slave, read back by the internal scheduler
         /// from its StartingRegister.
         /// </summary>
         [TestCase(true)]
@@ -140,7 +140,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J11: a linked OPC item's value, and its change in the server file, reach the frame, also
+        /// A linked OPC item's value, and its change in the server file, reach the frame, also
         /// after the reconnect the watchdog asks for.
         /// </summary>
         [Test]
@@ -180,7 +180,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J26: one Nexus 1250 energy meter's energy and power in the frame's EMM_Nexus_* variables.
+        /// One Nexus 1250 energy meter's energy and power in the frame's EMM_Nexus_* variables.
         /// </summary>
         [Test]
         public void EnergyMeterValuesReachTheFrame()

@@ -6,7 +6,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J20: DBWriter hands every queued container to each saver in order and stops its thread.
+    /// DBWriter hands every queued container to each saver in order and stops its thread.
     /// </summary>
     [TestFixture]
     public class TestDBWriter

@@ -5,7 +5,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J28: a client's update of a held heat summary is sent again to the DB writer; the held
+    /// A client's update of a held heat summary is sent again to the DB writer; the held
     /// summaries are sent when the engine stops.
     /// </summary>
     [TestFixture]

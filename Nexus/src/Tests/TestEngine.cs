@@ -11,7 +11,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J14-J19: the executors EngineProd chains, over the frame ModelBuilder arranges from the
+    /// The executors EngineProd chains, over the frame ModelBuilder arranges from the
     /// shipped NexusVariables.xml and meter map.
     /// </summary>
     [TestFixture]

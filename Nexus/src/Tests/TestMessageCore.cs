@@ -6,7 +6,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
   /// <summary>
-  /// J36: tables written by MessageHandler read back equal, and a damaged message is refused.
+  /// Tables written by MessageHandler read back equal, and a damaged message is refused.
   /// </summary>
   [TestFixture]
   public class TestMessageCore

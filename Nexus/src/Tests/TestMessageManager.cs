@@ -11,7 +11,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J24/J37: a table sent through MessageManager reaches an attached observer as a
+    /// A table sent through MessageManager reaches an attached observer as a
     /// FrameHandler-serialized frame.
     /// </summary>
     [TestFixture]
@@ -71,7 +71,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J29: a module that ended without Detach leaves an observer whose address no longer
+        /// A module that ended without Detach leaves an observer whose address no longer
         /// answers; a table relayed through MainForm's Remoting endpoints still reaches the live
         /// observer, and the sender gets no error.
         /// </summary>

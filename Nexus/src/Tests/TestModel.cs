@@ -6,7 +6,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J1: the model saved beside the assembly and loaded back keeps its settings, variable
+    /// The model saved beside the assembly and loaded back keeps its settings, variable
     /// selection and user blocks.
     /// </summary>
     [TestFixture]

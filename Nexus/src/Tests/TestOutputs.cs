@@ -14,7 +14,7 @@ using Stubs;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J20-J23, J25: the outputs, against the stand-ins of stubs/ on free ports of 127.0.0.1 and the
+    /// The outputs, against the stand-ins of stubs/ on free ports of 127.0.0.1 and the
     /// MSMQ queues of Mono's System.Messaging on the local rabbitmq-server.
     /// </summary>
     [TestFixture]
@@ -87,7 +87,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J20_HeatSummaryStaysQueuedUntilTheHeatLogServiceAnswers()
+        public void HeatSummaryStaysQueuedUntilTheHeatLogServiceAnswers()
         {
             int port = TestRelay.FreePort();
             _model.Settings.WebServicesServerName = "http://127.0.0.1:" + port + "/HeatMsgs/Log.asmx";
@@ -119,7 +119,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J21_RawSamplesArriveInABatchOf300()
+        public void RawSamplesArriveInABatchOf300()
         {
             int port = TestRelay.FreePort();
             _model.Settings.WebServicesServerName = "http://127.0.0.1:" + port + "/HeatMsgs/Log.asmx";
@@ -160,7 +160,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J22_HeatSummaryIsWrittenAsAZippedCsv()
+        public void HeatSummaryIsWrittenAsAZippedCsv()
         {
             var file = new CSVStorageFile
             {
@@ -185,7 +185,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J23_EndOfHeatIsAddedToTheLevel2Service()
+        public void EndOfHeatIsAddedToTheLevel2Service()
         {
             string record = Path.Combine(_folder, "level2.txt");
             var service = new Level2Service(record);
@@ -221,7 +221,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J25_PublishedTemperatureReachesItsFrameVariable()
+        public void PublishedTemperatureReachesItsFrameVariable()
         {
             _model.Settings.SensorVariables.Tables["AM_TemperatureSensor_Variables"].Rows.Add((short)9, "FinalTemp");
             AM_TemperatureSensor_DataManager manager = AM_TemperatureSensor_DataManager.Instance;

@@ -16,7 +16,7 @@ using SecurityCore;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J32-J34 behind the licence check: the test builds the RelayModel that
+    /// Behind the licence check: the test builds the RelayModel that
     /// RelayServerHelper.BuildRelayModel reads from the HASP key (an id and a secret of its own) and
     /// hands it to KeyVault, PublicDiagnostic and RelayServerFileUpload as
     /// MainForm.StartRelayServices does. The relay is the stand-in stubs/MessageRelay on a free port
@@ -102,7 +102,7 @@ namespace Nexus.Tests
         public void DiagnosticReachesRelayDecryptedWithItsCount()
         {
             PublicDiagnostic.Instance.SetModel(Relay());
-            string text = "J32 " + Guid.NewGuid();
+            string text = "Relayed diagnostic " + Guid.NewGuid();
             PublicDiagnostic.Send(new DiagnosticMsg(MsgType.Warning, text, null));
             PublicDiagnostic.Send(new DiagnosticMsg(MsgType.Warning, text, null));
 
@@ -138,7 +138,7 @@ namespace Nexus.Tests
             using (MessageQueue queue = new MessageQueue(@".\Private$\FmsPrivateQueueUploadFiles33"))
             using (BinaryWriter body = new BinaryWriter(new MemoryStream()))
             {
-                body.Write("J33.bin|" + DateTime.Now + "|5");
+                body.Write("camera.bin|" + DateTime.Now + "|5");
                 body.Write(data.Length);
                 body.Write((uint)new CRC32().GetCrc32(data));
                 body.Write(data);
@@ -148,7 +148,7 @@ namespace Nexus.Tests
             upload.Start();
             try
             {
-                Assert.AreEqual(data, File.ReadAllBytes(WaitForFile(Path.Combine(_folder, "relay", "files"), "J33.bin")));
+                Assert.AreEqual(data, File.ReadAllBytes(WaitForFile(Path.Combine(_folder, "relay", "files"), "camera.bin")));
             }
             finally
             {

@@ -14,7 +14,7 @@ using SecurityCore;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J35: a table MessageManager queues for the mail relay reaches the pickup folder in a mail
+    /// A table MessageManager queues for the mail relay reaches the pickup folder in a mail
     /// whose attachments only the private half of MailPublicKey.bin (MailPrivateKey.xml) opens.
     /// </summary>
     [TestFixture]
@@ -39,7 +39,7 @@ namespace Nexus.Tests
             string eml;
             try
             {
-                DataTable dt = new DataTable("J35");
+                DataTable dt = new DataTable("MailRelayed");
                 dt.Columns.Add("HeatNumber", typeof(int));
                 dt.Rows.Add(3535);
                 MessageManager.Send(dt);
@@ -82,7 +82,7 @@ namespace Nexus.Tests
             {
                 Table table = archive.Cast<ZipEntry>()
                     .SelectMany(entry => MessageHandler.Unserialize(Read(archive, entry)).Cast<FrameBase>())
-                    .OfType<Table>().Single(t => t.Name == "J35");
+                    .OfType<Table>().Single(t => t.Name == "MailRelayed");
                 Assert.AreEqual(3535, table[0]["HeatNumber"]);
             }
         }

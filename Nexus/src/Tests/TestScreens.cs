@@ -46,7 +46,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J2_SettingsOkSavesAControlAndMismatchedProxyPasswordKeepsTheDialogOpen()
+        public void SettingsOkSavesAControlAndMismatchedProxyPasswordKeepsTheDialogOpen()
         {
             var model = new SettingsModel();
             using (var form = new Settings { Model = model })
@@ -78,7 +78,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J6_ScaleEditedInEditDialogIsWrittenBackToTheTagList()
+        public void ScaleEditedInEditDialogIsWrittenBackToTheTagList()
         {
             var tags = new ArrayList { new TagMetaData("Ia", "Current A", "System.Single", null, 1f) };
             using (var form = new Scale { TagMetaData = tags, ModelCategories = new Dictionary<string, bool>() })
@@ -97,7 +97,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J5_OpcVariableAssignedToAnEditableBlockIsSavedOnOk()
+        public void OpcVariableAssignedToAnEditableBlockIsSavedOnOk()
         {
             var block = new DriverModel { Reference = 40, Editable = true };
             var opc = new SelectVariablesModel { Elements = new ArrayList { new MatcherTag("Ia", "Current A", "System.Single", null) } };
@@ -121,7 +121,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J4_VariableLinkedToAnItemOfThePickedServersTreeIsInTheModel()
+        public void VariableLinkedToAnItemOfThePickedServersTreeIsInTheModel()
         {
             string stubFile = Environment.GetEnvironmentVariable("OPC_STUB_FILE");
             Environment.SetEnvironmentVariable("OPC_STUB_FILE", Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../../../stubs/OPC/OpcServers.xml"));
@@ -161,7 +161,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J7_FrameRaisedThroughFrameReadHelperIsListed()
+        public void FrameRaisedThroughFrameReadHelperIsListed()
         {
             var frame = new Frame();
             frame.Add(new ArrayList { new TagMetaData("Ia", "Current A", "System.Single", null, 1f) });
@@ -188,7 +188,7 @@ namespace Nexus.Tests
         }
 
         [Test]
-        public void J8_FactorsOkSavesTheMainWindowsModel()
+        public void FactorsOkSavesTheMainWindowsModel()
         {
             string file = Path.Combine(Path.GetDirectoryName(typeof(Model).Assembly.Location), "Nexus.model");
             SettingsModel active = SharedSettings.Instance.ActiveSettingsModel;

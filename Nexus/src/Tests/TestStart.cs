@@ -11,7 +11,7 @@ using NUnit.Framework;
 namespace Nexus.Tests
 {
     /// <summary>
-    /// J1, J27/J28 and J31: the main window runs the engine, serves remote clients and keeps the
+    /// The main window runs the engine, serves remote clients and keeps the
     /// relay services behind the licence check.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
@@ -105,7 +105,7 @@ namespace Nexus.Tests
         }
 
         /// <summary>
-        /// J1: the main window as Program.Main builds it, shown and then closed as a user closes it,
+        /// The main window as Program.Main builds it, shown and then closed as a user closes it,
         /// stops what it started (the mail relay among them, never started without MailDataSentEnabled)
         /// and frees the internal Modbus and Remoting ports.
         /// </summary>
