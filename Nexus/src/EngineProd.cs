@@ -169,7 +169,7 @@ namespace Nexus
                         ex));
             }
 
-            // NX-1144: To avoid deadlocks, exceptions from FrameExecute.Stop() and
+            // To avoid deadlocks, exceptions from FrameExecute.Stop() and
             // DBWriter.Stop() that are caused by a badly behaving OPC server shouldn't
             // block the shutdown of subsequent modules.
             try

@@ -30,7 +30,7 @@ namespace Nexus
                 foreach (TagMetaData tag in frame)
                 {
                     object value = frame[tag.Name];
-                    //NX-733: Fix for issue #1 in NX-733 - a TagMetaData always has a corresponding non-null value - using a Hashtable,
+                    //A TagMetaData always has a corresponding non-null value - using a Hashtable,
                     // be sure to always supply a non-null entry so all Formulas are calculated.
                     string stringValue = string.Empty;
                     if (value != null)

@@ -25,8 +25,8 @@ namespace Nexus
         Uri _url;
         AutoResetEvent _event;
         Thread _thread;
-        Guid _FurnaceIdGUID;  // CITES-2544 GUID for the for this instance of assessment tool
-        string _userName, _password, _domain;      // CITES-2596 user credentials to authenticate to the SOAP service
+        Guid _FurnaceIdGUID;  // GUID for this instance of assessment tool
+        string _userName, _password, _domain;      // user credentials to authenticate to the SOAP service
         bool _bUseSecureProxy;
         IWebProxy _SecureProxy;
         #endregion
@@ -129,7 +129,7 @@ namespace Nexus
             _log = new HeatMsgs.Log();
             _log.Url = _url.ToString();
 
-            // CITES-2596 - User Authentication 
+            // User Authentication 
             if (!string.IsNullOrEmpty(_userName))
             {
                 _log.Credentials = new NetworkCredential(_userName, _password, _domain);
@@ -236,14 +236,14 @@ namespace Nexus
                 {
                     if (SharedSettings.Instance.ActiveSettingsModel.MailDataSentEnabled == true)
                     {
-                        //CITES-3469 - if (logging data) mail logging data sent is selected then do not send data to proce server
+                        //if (logging data) mail logging data sent is selected then do not send data to proce server
                         Thread.Sleep(1000);
                         continue;
                     }
 
                     try
                     {
-                        //CITES-941 - send session log status, events and messages
+                        //send session log status, events and messages
                         msgHandler.SendMessages();
 
                         // wait forever for a message.
@@ -279,7 +279,7 @@ namespace Nexus
                                     {
                                         int messageLength = r.ReadInt32();
                                         string data = Convert.ToBase64String(r.ReadBytes(r.ReadInt32()));
-                                        //CITES-2544 Added Furnace ID as new Parameter from GUID
+                                        //Furnace ID as a parameter from the GUID
                                         status = _log.AddLog(data, messageLength, FurnaceIdGUID);
                                     }
 
@@ -419,7 +419,6 @@ namespace Nexus
                     case FrameType.HeatEvent:
                         w.WriteStartElement("HeatEvent");
                         w.WriteStartElement("Frame");
-                        // CITES-2663
                         w.WriteElementString("TimeLogged", frame.Frame.DateTime.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture));
                         break;
                     case FrameType.HeatStage:
@@ -449,7 +448,6 @@ namespace Nexus
                         {
                             if (valueType == "DateTime")
                             {
-                                // CITES-2663
                                 // we've got to force SQL's prefered type of datetimes here so SQL
                                 // will properly handle it as a UTC value.  If we don't they will
                                 // be rejected if the timezone has a negitive offset from GMT like CST
@@ -508,7 +506,7 @@ namespace Nexus
 
 
         #region [ Properties ]
-        //CITES-227 -modified for changable host url
+        //the host url can be changed
         public Uri Url
         {
             get
@@ -530,25 +528,25 @@ namespace Nexus
         {
             get { return new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }; }
         }
-        // CITES-2544 Get and Set for the Furnace GUID for CITES-2544
+        // Get and Set for the Furnace GUID
         public Guid FurnaceIdGUID
         {
             get  { return _FurnaceIdGUID; }
             set { _FurnaceIdGUID = value;}
         }
-        // CITES-2596 Get and Set for user Name
+        // Get and Set for user Name
         public string UserName
         {
             get { return _userName; }
             set { _userName = value; }
         }
-        // CITES-2596 Get and Set for password
+        // Get and Set for password
         public string Password
         {
             get { return _password; }
             set { _password = value; }
         }
-        // CITES-2596 Get and Set for Domain
+        // Get and Set for Domain
         public string Domain
         {
             get { return _domain; }
