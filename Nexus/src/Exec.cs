@@ -146,17 +146,17 @@ namespace Nexus
           // The time spent while _isActive is true, as tracked by the timeout helper, is
           // subtracted and the result is clamped at zero, then converted from seconds to minutes.
           // Example: lapse 300 s minus 60 s gives 4 min.
-          get { return (float)Math.Max(0f, (_IaLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
+          get { return Math.Max(0f, (_IaLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
       }
 
       public Single OCTimeB
       {
-          get { return (float)Math.Max(0f, (_IbLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
+          get { return Math.Max(0f, (_IbLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
       }
 
       public Single OCTimeC
       {
-          get { return (float)Math.Max(0f, (_IcLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
+          get { return Math.Max(0f, (_IcLapse - _nexusTimeOut.TotalSecondsWhileActive)) / 60F; }
       }
 
       public Single OverloadLevelA

@@ -146,7 +146,7 @@ namespace Nexus
 
                 // The accumulated on-time is stored in minutes, for example 90 seconds becomes
                 // 1.5.
-                frame[_variableTime] = (float)CalculateTimeOn(frame, state) / 60;
+                frame[_variableTime] = CalculateTimeOn(frame, state) / 60;
 
                 if (state != _lastState)
                 {

@@ -148,17 +148,17 @@ namespace Nexus
 			frame["OverloadCntB"] = (float)_overCurrent.OCCounterB;
 			frame["OverloadCntC"] = (float)_overCurrent.OCCounterC;
 
-			frame["OverloadLevelA"] = (float)_overCurrent.OverloadLevelA;
-			frame["OverloadLevelB"] = (float)_overCurrent.OverloadLevelB;
-			frame["OverloadLevelC"] = (float)_overCurrent.OverloadLevelC;
+			frame["OverloadLevelA"] = _overCurrent.OverloadLevelA;
+			frame["OverloadLevelB"] = _overCurrent.OverloadLevelB;
+			frame["OverloadLevelC"] = _overCurrent.OverloadLevelC;
 
-			frame["MaxCapOverloadLevelA"] = (float)_overCurrent.MaxCapOverloadLevelA;
-			frame["MaxCapOverloadLevelB"] = (float)_overCurrent.MaxCapOverloadLevelB;
-			frame["MaxCapOverloadLevelC"] = (float)_overCurrent.MaxCapOverloadLevelC;
+			frame["MaxCapOverloadLevelA"] = _overCurrent.MaxCapOverloadLevelA;
+			frame["MaxCapOverloadLevelB"] = _overCurrent.MaxCapOverloadLevelB;
+			frame["MaxCapOverloadLevelC"] = _overCurrent.MaxCapOverloadLevelC;
 
-			frame["AvgOverloadA"] = (float)_overCurrent.AverageOverloadA;
-			frame["AvgOverloadB"] = (float)_overCurrent.AverageOverloadB;
-			frame["AvgOverloadC"] = (float)_overCurrent.AverageOverloadC;
+			frame["AvgOverloadA"] = _overCurrent.AverageOverloadA;
+			frame["AvgOverloadB"] = _overCurrent.AverageOverloadB;
+			frame["AvgOverloadC"] = _overCurrent.AverageOverloadC;
 
 			// Square root of the overload level per minute of overload time. Example: level 8 over
 			// OCTime 120 gives sqrt(8 / 2) = 2. Zero time writes 0.
@@ -273,17 +273,17 @@ namespace Nexus
 			frame["OverloadCntB"] = (float)_overCurrent.OCCounterB;
 			frame["OverloadCntC"] = (float)_overCurrent.OCCounterC;
 
-			frame["OverloadLevelA"] = (float)_overCurrent.OverloadLevelA;
-			frame["OverloadLevelB"] = (float)_overCurrent.OverloadLevelB;
-			frame["OverloadLevelC"] = (float)_overCurrent.OverloadLevelC;
+			frame["OverloadLevelA"] = _overCurrent.OverloadLevelA;
+			frame["OverloadLevelB"] = _overCurrent.OverloadLevelB;
+			frame["OverloadLevelC"] = _overCurrent.OverloadLevelC;
 
-			frame["MaxCapOverloadLevelA"] = (float)_overCurrent.MaxCapOverloadLevelA;
-			frame["MaxCapOverloadLevelB"] = (float)_overCurrent.MaxCapOverloadLevelB;
-			frame["MaxCapOverloadLevelC"] = (float)_overCurrent.MaxCapOverloadLevelC;
+			frame["MaxCapOverloadLevelA"] = _overCurrent.MaxCapOverloadLevelA;
+			frame["MaxCapOverloadLevelB"] = _overCurrent.MaxCapOverloadLevelB;
+			frame["MaxCapOverloadLevelC"] = _overCurrent.MaxCapOverloadLevelC;
 
-			frame["AvgOverloadA"] = (float)_overCurrent.AverageOverloadA;
-			frame["AvgOverloadB"] = (float)_overCurrent.AverageOverloadB;
-			frame["AvgOverloadC"] = (float)_overCurrent.AverageOverloadC;
+			frame["AvgOverloadA"] = _overCurrent.AverageOverloadA;
+			frame["AvgOverloadB"] = _overCurrent.AverageOverloadB;
+			frame["AvgOverloadC"] = _overCurrent.AverageOverloadC;
 
 			frame["OverloadEffectA"] = _overCurrent.OCTimeA == 0.0f ? 0 : Math.Sqrt(_overCurrent.OverloadLevelA / (_overCurrent.OCTimeA / 60.0f));
 			frame["OverloadEffectB"] = _overCurrent.OCTimeB == 0.0f ? 0 : Math.Sqrt(_overCurrent.OverloadLevelB / (_overCurrent.OCTimeB / 60.0f));

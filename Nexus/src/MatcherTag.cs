@@ -23,7 +23,7 @@ namespace Nexus
 		// Unlike SelectVariablesModel, this reads each key directly, so a stream missing
 		// "tagMetaData" or "opcVariable" throws SerializationException.
 		_tagMetaData =  (TagMetaData)(info.GetValue("tagMetaData", typeof(TagMetaData)));
-			_opcVariable =  (string)(info.GetString("opcVariable"));
+			_opcVariable =  info.GetString("opcVariable");
     } 
 	  // Implement this method to serialize data.
     [SecurityPermissionAttribute(SecurityAction.Demand, SerializationFormatter=true)]

@@ -368,12 +368,12 @@ namespace Nexus
                 if (HRESULTS.Succeeded(itemState.Error))
                 {
                     //We only will be updating the OPC items specified in the initial config.
-                    _frame.ValueArray[(int)itemState.HandleClient] = itemState.DataValue;
+                    _frame.ValueArray[itemState.HandleClient] = itemState.DataValue;
                 }
                 else
                 {
                     //set the value array index to null
-                    _frame.ValueArray[(int)itemState.HandleClient] = null;
+                    _frame.ValueArray[itemState.HandleClient] = null;
                 }
             }
 
