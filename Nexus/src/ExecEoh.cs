@@ -134,17 +134,17 @@ namespace Nexus
             if (endOfHeatPresent)
                 this._lastEndOfHeat = endOfHeat;
             int heatNumber = Convert.ToInt32(frame["HeatNumber"], CultureInfo.InvariantCulture);
-            bool isLadleHeatNew = false;
+            bool ladleHeatPresent = false;
             int ladleNumber = -1;
             bool isLadleHeatNumber = false;
             if (_useLMFLogic)
             {
                 try
                 {
-                    isLadleHeatNew = frame["HeatNumber"] != null && frame["LadleNumber"] != null;
+                    ladleHeatPresent = frame["HeatNumber"] != null && frame["LadleNumber"] != null;
                     ladleNumber = Convert.ToInt32(frame["LadleNumber"], CultureInfo.InvariantCulture);
                     // A new ladle heat needs both a new heat number and a new ladle number.
-                    isLadleHeatNumber = isLadleHeatNew && ((heatNumber != this._lastHeatNumber) && (!(ladleNumber == this._lastLadleNumber)));
+                    isLadleHeatNumber = ladleHeatPresent && ((heatNumber != this._lastHeatNumber) && (!(ladleNumber == this._lastLadleNumber)));
                     this._lastLadleNumber = ladleNumber;
                 }
                 catch (Exception ex)
@@ -152,12 +152,12 @@ namespace Nexus
                     Diagnostic.Send(new DiagnosticMsg(MsgType.Warning, "LMF - End of Heat error, summaries will not be generated", ex));
                 }
             }
-            bool isHeatNumberNew = frame["HeatNumber"] != null;
-            bool isHeatNumber = isHeatNumberNew && heatNumber != this._lastHeatNumber;
-            if (isHeatNumberNew)
+            bool heatNumberPresent = frame["HeatNumber"] != null;
+            bool isHeatNumber = heatNumberPresent && heatNumber != this._lastHeatNumber;
+            if (heatNumberPresent)
                 this._lastHeatNumber = heatNumber;
 
-            if (!endOfHeatPresent && !isHeatNumberNew && !isLadleHeatNew)
+            if (!endOfHeatPresent && !heatNumberPresent && !ladleHeatPresent)
             {
                 Diagnostic.Send(new DiagnosticMsg(MsgType.Warning, "End of Heat is not being received. Heat summaries won't be generated."));
             }

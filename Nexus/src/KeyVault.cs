@@ -59,7 +59,7 @@ namespace Nexus
 				{
 					message.Proxy = _relayModel.Proxy;
 					message.Url = _relayModel.Server;
-					var rsaDecrypter = new RSAClient();
+					var rsaEncrypter = new RSAClient();
 
 					byte[] data;
 					var reason = (ErrorReason)message.GetPublicKey(out data);
@@ -71,13 +71,13 @@ namespace Nexus
 						throw new RelayErrorException(reasonString);
 					}
 					var key = new RSAKey { Memento = data };
-					rsaDecrypter.RSAKey = key;
+					rsaEncrypter.RSAKey = key;
 
 					var envelope = new Envelope();
 					var keyPair = new AESManager();
 					envelope.AESKeyPair = keyPair.AESKeyPair;
 					envelope.Secret = _relayModel.GetSecret();
-					data = rsaDecrypter.EncryptEnvelope(envelope);
+					data = rsaEncrypter.EncryptEnvelope(envelope);
 
 					reason = (ErrorReason)message.SetKey(_relayModel.Id, data);
 					if (reason != ErrorReason.Success)

@@ -480,13 +480,13 @@ namespace Nexus
                     }
 
                     // Encrypt AES Composite Key using Receiving VM2Retriver RSA public key
-                    byte[] dataToEncrypt = rsa.Encrypt(aesCompositeKey, true);
+                    byte[] encryptedAesKey = rsa.Encrypt(aesCompositeKey, true);
                     // Convert RSA Ciphertext into ASCII bytes
-                    dataToEncrypt = Encoding.ASCII.GetBytes(Convert.ToBase64String(dataToEncrypt));
+                    encryptedAesKey = Encoding.ASCII.GetBytes(Convert.ToBase64String(encryptedAesKey));
                     // The blob is Base64 text of the OAEP-encrypted composite key. With a 2048-bit
                     // RSA key, OAEP with SHA-1 takes up to 214 bytes, well above the 56 packed
                     // here.
-                    aesPasswordMs.Write(dataToEncrypt, 0, dataToEncrypt.Length);
+                    aesPasswordMs.Write(encryptedAesKey, 0, encryptedAesKey.Length);
                 }
                 using (SmtpClient smtpServer = new SmtpClient())
                 {
@@ -496,7 +496,7 @@ namespace Nexus
                         aesPasswordMs.Seek(0, SeekOrigin.Begin);
                         // The key attachment goes in first, so every e-mail carries it.
                         mail.Attachments.Add(new Attachment(aesPasswordMs, "DecryptionKey.log"));
-                        bool containsAllDifferentAttachments = false;
+                        bool otherGroupFound = false;
                         string deviceId = string.Empty;
                         bool atLeastOneMessageSent = false;
                         List<string> sentMessageIds = new List<string>();
@@ -552,15 +552,15 @@ namespace Nexus
                                     string attachmentname = messageEnumerator.Current.Label.Substring(0, messageEnumerator.Current.Label.IndexOf('_')) + ".log";
                                     if (string.IsNullOrEmpty(deviceId))
                                         deviceId = messageEnumerator.Current.Label.Substring(messageEnumerator.Current.Label.IndexOf('_'));
-                                    // Despite its name, this flag is set by the first message
+                                    // This flag is set by the first message
                                     // whose group differs from the first one seen. It sends what
                                     // has been gathered so far and leaves the other group for a
                                     // later call.
                                     if (deviceId != messageEnumerator.Current.Label.Substring(messageEnumerator.Current.Label.IndexOf('_')))
                                     {
-                                        containsAllDifferentAttachments = true;
+                                        otherGroupFound = true;
                                     }
-                                    if (!containsAllDifferentAttachments && (addedAttachmentSizes + addAttachment.Length) <= maxSizeInBytes)
+                                    if (!otherGroupFound && (addedAttachmentSizes + addAttachment.Length) <= maxSizeInBytes)
                                     {
                                         int amountRead;
 
@@ -589,7 +589,7 @@ namespace Nexus
                                         // encryption. After AES padding and Base64, each
                                         // attachment grows to about 4/3 of that: 3,000,000 bytes
                                         // become about 4,000,000.
-                                        if (!containsAllDifferentAttachments && (addedAttachmentSizes + addAttachment.Length) <= maxSizeInBytes)
+                                        if (!otherGroupFound && (addedAttachmentSizes + addAttachment.Length) <= maxSizeInBytes)
                                         {
                                             addedAttachmentSizes += addAttachment.Length;
                                             switch (containsNoOfAttachments)
@@ -620,7 +620,7 @@ namespace Nexus
                                     // An e-mail holds at most five data attachments, one per slot,
                                     // plus the key file. After a successful send the loop stops,
                                     // and the rest waits for the next call.
-                                    if (containsNoOfAttachments == 5 || containsAllDifferentAttachments)
+                                    if (containsNoOfAttachments == 5 || otherGroupFound)
                                     {
                                         try
                                         {
@@ -638,7 +638,7 @@ namespace Nexus
                                 // This sends what is left when the queue ran out. It is skipped
                                 // after a group change, because the loop already tried sending
                                 // then.
-                                if (containsNoOfAttachments > 0 && !containsAllDifferentAttachments)
+                                if (containsNoOfAttachments > 0 && !otherGroupFound)
                                 {
                                     try
                                     {
@@ -762,19 +762,19 @@ namespace Nexus
         private void ProcessQueues()
         {
             bool maximumMailSizeReached = false;
-            long maxSizeInBytes = 0;
+            long currentSizeUsed = 0;
             // Every archive produced in one pass shares this GUID as its label suffix. SendMails
             // groups attachments by that suffix, so one GUID becomes one e-mail. A new GUID after
             // the limit is hit starts a new e-mail group.
             string itemsPrefix = Guid.NewGuid().ToString();
-            // Here maxSizeInBytes is the running total already committed to the current e-mail,
+            // currentSizeUsed is the running total already committed to the current e-mail,
             // not a limit. It adds compressed archive sizes, and GetMailAttachment then adds
             // uncompressed message sizes on top. With a 5 MB limit, a 1,000,000-byte MessageRelay
             // archive leaves 4,242,880 bytes for FMS messages.
-            byte[] outputBytes = GetMailAttachment("MessageRelay", maxSizeInBytes, ref _queueMessageRelay, ref maximumMailSizeReached, true, true);
+            byte[] outputBytes = GetMailAttachment("MessageRelay", currentSizeUsed, ref _queueMessageRelay, ref maximumMailSizeReached, true, true);
             if (outputBytes != null)//If there is something in it
             {
-                maxSizeInBytes += outputBytes.Length;
+                currentSizeUsed += outputBytes.Length;
                 SendToMailQueue(outputBytes, "MessageRelay_" + itemsPrefix);
             }
             // Hitting the limit gives the remaining queues a fresh group and budget. It also asks
@@ -783,59 +783,59 @@ namespace Nexus
             if (maximumMailSizeReached)
             {
                 itemsPrefix = Guid.NewGuid().ToString();
-                maxSizeInBytes = 0;
+                currentSizeUsed = 0;
                 maximumMailSizeReached = false;
                 _internalRequestProcess = true;
             }
-            outputBytes = GetMailAttachment("FMS", maxSizeInBytes, ref _queueFMSPrivateQueue, ref maximumMailSizeReached, false, false);
+            outputBytes = GetMailAttachment("FMS", currentSizeUsed, ref _queueFMSPrivateQueue, ref maximumMailSizeReached, false, false);
             if (outputBytes != null)//If there is something in it
             {
-                maxSizeInBytes += outputBytes.Length;
+                currentSizeUsed += outputBytes.Length;
                 SendToMailQueue(outputBytes, "FMS_" + itemsPrefix);
             }
             if (maximumMailSizeReached)
             {
                 itemsPrefix = Guid.NewGuid().ToString();
-                maxSizeInBytes = 0;
+                currentSizeUsed = 0;
                 maximumMailSizeReached = false;
                 _internalRequestProcess = true;
             }
-            outputBytes = GetMailAttachment("FMSRaw", maxSizeInBytes, ref _queueFMSPrivateQueueUploadRaw, ref maximumMailSizeReached, false, false);
+            outputBytes = GetMailAttachment("FMSRaw", currentSizeUsed, ref _queueFMSPrivateQueueUploadRaw, ref maximumMailSizeReached, false, false);
             if (outputBytes != null)//If there is something in it
             {
-                maxSizeInBytes += outputBytes.Length;
+                currentSizeUsed += outputBytes.Length;
                 SendToMailQueue(outputBytes, "FMSRaw_" + itemsPrefix);
             }
             if (maximumMailSizeReached)
             {
                 itemsPrefix = Guid.NewGuid().ToString();
-                maxSizeInBytes = 0;
+                currentSizeUsed = 0;
                 maximumMailSizeReached = false;
                 _internalRequestProcess = true;
             }
-            outputBytes = GetMailAttachment("EAFRMDSL2", maxSizeInBytes, ref _queueEAFRMDSL2, ref maximumMailSizeReached, false, false);
+            outputBytes = GetMailAttachment("EAFRMDSL2", currentSizeUsed, ref _queueEAFRMDSL2, ref maximumMailSizeReached, false, false);
             if (outputBytes != null)//If there is something in it
             {
-                maxSizeInBytes += outputBytes.Length;
+                currentSizeUsed += outputBytes.Length;
                 SendToMailQueue(outputBytes, "EAFRMDSL2_" + itemsPrefix);
             }
             if (maximumMailSizeReached)
             {
                 itemsPrefix = Guid.NewGuid().ToString();
-                maxSizeInBytes = 0;
+                currentSizeUsed = 0;
                 maximumMailSizeReached = false;
                 _internalRequestProcess = true;
             }
-            outputBytes = GetMailAttachment("FilesUpload", maxSizeInBytes, ref _queueFMSPrivateQueueUploadFiles, ref maximumMailSizeReached, false, false);
+            outputBytes = GetMailAttachment("FilesUpload", currentSizeUsed, ref _queueFMSPrivateQueueUploadFiles, ref maximumMailSizeReached, false, false);
             if (outputBytes != null)//If there is something in it
             {
-                maxSizeInBytes += outputBytes.Length;
+                currentSizeUsed += outputBytes.Length;
                 SendToMailQueue(outputBytes, "FilesUpload_" + itemsPrefix);
             }
             if (maximumMailSizeReached)
             {
                 itemsPrefix = Guid.NewGuid().ToString();
-                maxSizeInBytes = 0;
+                currentSizeUsed = 0;
                 maximumMailSizeReached = false;
                 _internalRequestProcess = true;
             }
