@@ -160,8 +160,9 @@ namespace Nexus
             if(_alerter != null)
             {
                 // A frame that arrives while a notice is running is not queued. This call only
-                // requests cancellation, and the frame is dropped.
-                if (_alerter.IsBusy && _alerter.CancellationPending == false)
+                // requests cancellation, and the frame is dropped; the running worker is not
+                // replaced, so listeners never run on two workers at once.
+                if (_alerter.IsBusy)
                 {
 
                     // attempt to cancel the current operation

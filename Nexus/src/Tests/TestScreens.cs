@@ -187,6 +187,53 @@ namespace Nexus.Tests
             }
         }
 
+        /// <summary>
+        /// Frames that come while a listener still runs are dropped, not handed to a second worker.
+        /// </summary>
+        [Test]
+        public void FrameReadHelperRunsOneNoticeAtATime()
+        {
+            var seen = new List<Frame>();
+            int running = 0, most = 0;
+            var release = new ManualResetEvent(false);
+            FrameReadEventHandler listener = (sender, args) =>
+            {
+                lock (seen)
+                {
+                    most = Math.Max(most, ++running);
+                    seen.Add(args.ItemRead);
+                }
+                release.WaitOne(5000);
+                lock (seen) running--;
+            };
+            FrameReadHelper.Instance.OnFrameRead += listener;
+            try
+            {
+                Frame first = new Frame(), busy = new Frame(), next = new Frame();
+                FrameReadHelper.Instance.AlertFrameRead(first);
+                for (int i = 0; i < 100 && seen.Count == 0; i++) Thread.Sleep(20);
+                for (int i = 0; i < 3; i++)
+                {
+                    FrameReadHelper.Instance.AlertFrameRead(busy);
+                    Thread.Sleep(100);
+                }
+                Assert.AreEqual(1, most, "two listeners ran at once");
+
+                release.Set();
+                for (int i = 0; i < 100 && !seen.Contains(next); i++)
+                {
+                    Thread.Sleep(50);
+                    lock (seen) if (running == 0) FrameReadHelper.Instance.AlertFrameRead(next);
+                }
+                CollectionAssert.AreEqual(new[] { first, next }, seen.Distinct());
+            }
+            finally
+            {
+                release.Set();
+                FrameReadHelper.Instance.OnFrameRead -= listener;
+            }
+        }
+
         [Test]
         public void FactorsOkSavesTheMainWindowsModel()
         {
