@@ -419,7 +419,7 @@ namespace Nexus
                     // temp frame elements
                     Stack tempFrameElements = new Stack();
                     // Parallel to tempFrameElements. Each container element pushes "Untyped", and
-                    // each tag element pushes one entry for every Type attribute it has.
+                    // each tag element pushes one entry: its Type, or Single.
                     Stack tempXmlTypes = new Stack();
 
                     // look at each node
@@ -481,7 +481,7 @@ namespace Nexus
                                 else
                                 {
                                     // get type and name as these children are tags
-                                    string tempType = "System.Real";
+                                    string tempType = "System.Single";
 
                                     // The name is read before MoveToNextAttribute moves the reader
                                     // onto the attributes.
@@ -493,13 +493,12 @@ namespace Nexus
                                         if (tempXmlTextReader.Name == "Type")
                                         {
                                             tempType = "System." + tempXmlTextReader.Value;
-                                            // A tag without a Type attribute pushes nothing. Its
-                                            // text then Peeks the enclosing type entry, and its
-                                            // end tag pops that entry out from under the
-                                            // container.
-                                            tempXmlTypes.Push(tempType);
                                         }
                                     }
+
+                                    // One entry for every tag, so a tag without a Type attribute
+                                    // reads its text as Single and its end tag pops its own entry.
+                                    tempXmlTypes.Push(tempType);
 
                                     // hack for time logged...
                                     if (tempNodeName == "TimeLogged")

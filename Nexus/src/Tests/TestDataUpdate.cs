@@ -61,6 +61,18 @@ namespace Nexus.Tests
         }
 
         [Test]
+        public void SetValuesReadsANumberWithoutType()
+        {
+            DataUpdate.Instance.PushSummaryFrame(Summary(1234, "A36"));
+
+            DataUpdate.Instance.SetValues(1234, "<?xml version=\"1.0\"?><HeatSummary><Frame>" +
+                "<MWH>45.5</MWH><Grade Type=\"String\">S355</Grade></Frame></HeatSummary>");
+
+            Assert.AreEqual(45.5f, _sent[0].Frame["MWH"]);
+            Assert.AreEqual("S355", _sent[0].Frame["Grade"]);
+        }
+
+        [Test]
         public void SetValuesRefusesAHeatThatIsNotHeld()
         {
             DataUpdate.Instance.PushSummaryFrame(Summary(1234, "A36"));
