@@ -33,10 +33,12 @@ namespace Nexus
                 if (LMF_HeatNumber != -1)
                 {
                     //Check if any end of heat for instances in the list
+                    bool isHeatKnown = false;
                     foreach (LMFHeat existingLMFHeat in LMFHeatsList)
                     {
                         if (existingLMFHeat.HeatNumber == LMF_HeatNumber)
                         {
+                            isHeatKnown = true;
                             // A changed end-of-heat value for a known heat sends an extra summary
                             // and marks that heat for removal.
                             if (existingLMFHeat.EndOfHeat != LMF_EndOfHeat)
@@ -46,6 +48,12 @@ namespace Nexus
                                 RemoveFromList.Add(existingLMFHeat);
                             }
                         }
+                    }
+
+                    // A heat seen for the first time is followed from its end-of-heat value now.
+                    if (!isHeatKnown)
+                    {
+                        LMFHeatsList.Add(new LMFHeat { HeatNumber = LMF_HeatNumber, EndOfHeat = LMF_EndOfHeat });
                     }
 
                     //SEND RESULT
