@@ -73,8 +73,8 @@ namespace Nexus
           _IbMaxCapLevelStart = DateTime.MinValue;
           _IcMaxCapLevelStart = DateTime.MinValue;
 
-          // The timeout helper gets a reference to _isActive so it can time the active periods.
-          _nexusTimeOut = new NexusTimeout(ref _isActive);
+          // The timeout helper reads _isActive so it can time the active periods.
+          _nexusTimeOut = new NexusTimeout(() => _isActive);
       }
 
       /// <summary>

@@ -27,7 +27,7 @@ namespace Nexus
         public ExecNCCharge(float threshold)
         {
             _NCCThreshold = threshold;
-            _nexusTimeout = new NexusTimeout(ref _isActive);
+            _nexusTimeout = new NexusTimeout(() => _isActive);
         }
 
         // Public Properties

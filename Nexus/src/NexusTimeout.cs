@@ -7,17 +7,15 @@ namespace Nexus
     /// </summary>
     public class NexusTimeout : IDisposable
     {
-        private bool _active;
+        private Func<bool> _active;
         private float _totalSeconds;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NexusTimeout"/> class.
         /// </summary>
-        /// <param name="active">If set to <c>true</c> [active].</param>
-        public NexusTimeout(ref bool active)
+        /// <param name="active">Reads the caller's flag: timeouts are counted while it is <c>true</c>.</param>
+        public NexusTimeout(Func<bool> active)
         {
-            // Only the value is copied: ref does not link this field to the caller's variable, so
-            // later changes to it never start or stop counting.
             _active = active;
             // The static event keeps a reference to this instance until Dispose unsubscribes the
             // handler.
@@ -31,7 +29,7 @@ namespace Nexus
         /// <param name="e">Nexus timeout event arguments.</param>
         private void Scheduler_OnNexusModbusTimeOut(NexusTimeOutEventArgs e)
         {
-            if (_active == true)
+            if (_active() == true)
             {
                 // Narrowed from double to float and added, e.g. timeouts of 2.5 s and 1.5 s give a
                 // total of 4.0.

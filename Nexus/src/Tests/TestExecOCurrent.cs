@@ -231,6 +231,34 @@ namespace Nexus.Tests
 			Assert.IsTrue(Math.Abs(oc.OCTimeC - (25F/60)) <= _maxTimeDifference); // for phase C => OYcure Current Time 25 seconds - but it has to shown as 25/60
 		}
 
+
+		/// <summary>
+		/// Meter timeouts while over-current is active are taken off its time; one before it is
+		/// not.
+		/// </summary>
+		[Test]
+		public void TestOverCurrent_TimeoutsWhileActiveAreNotCounted()
+		{
+			ExecOCurrent oc = GetExecOCurrent();
+			var timeOut = (NexusTimeoutEventHandler)typeof(Scheduler).GetField("OnNexusModbusTimeOut",
+				System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+
+			DateTime dt = DateTime.Now;
+			for (int i = 0; i < 26; i++)
+			{
+				float current = i < 25 ? 12.1f : 12f;
+				oc.Process(0.0f, current, current, current, dt, false, 0.0f, 0);
+				if (i == 5)
+					timeOut(new NexusTimeOutEventArgs(5));
+				if (i == 17)
+					timeOut(new NexusTimeOutEventArgs(3));
+				dt = dt.AddSeconds(1);
+			}
+
+			Assert.AreEqual(22f / 60, oc.OCTimeA, 1e-6);
+			Assert.AreEqual(22f / 60, oc.OCTimeC, 1e-6);
+		}
+
 		
 		/// <summary>
 		/// Three 25-second episodes, each separated by a single sample at the limit, to check that
