@@ -23,6 +23,11 @@ namespace Nexus.Tests
         private static void Call(object form, string handler, EventArgs e) => form.GetType().GetMethod(handler, Private).Invoke(form, new[] { form, e });
 
         /// <summary>
+        /// Raises a frame as the engine does, from a thread with no synchronization context.
+        /// </summary>
+        private static void Alert(Frame frame) => System.Threading.Tasks.Task.Run(() => FrameReadHelper.Instance.AlertFrameRead(frame)).Wait();
+
+        /// <summary>
         /// Runs act on the first visible form that matches once a modal loop has shown it; after
         /// 10 s every modal form is closed instead, so a test fails rather than hangs.
         /// </summary>
@@ -174,7 +179,7 @@ namespace Nexus.Tests
                 Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => "Ia".Equals(r.Cells[0].Value));
                 for (int i = 0; i < 200 && row() == null; i++)
                 {
-                    FrameReadHelper.Instance.AlertFrameRead(frame);
+                    Alert(frame);
                     Thread.Sleep(50);
                     Application.DoEvents();
                 }
@@ -210,11 +215,11 @@ namespace Nexus.Tests
             try
             {
                 Frame first = new Frame(), busy = new Frame(), next = new Frame();
-                FrameReadHelper.Instance.AlertFrameRead(first);
+                Alert(first);
                 for (int i = 0; i < 100 && seen.Count == 0; i++) Thread.Sleep(20);
                 for (int i = 0; i < 3; i++)
                 {
-                    FrameReadHelper.Instance.AlertFrameRead(busy);
+                    Alert(busy);
                     Thread.Sleep(100);
                 }
                 Assert.AreEqual(1, most, "two listeners ran at once");
@@ -223,7 +228,7 @@ namespace Nexus.Tests
                 for (int i = 0; i < 100 && !seen.Contains(next); i++)
                 {
                     Thread.Sleep(50);
-                    lock (seen) if (running == 0) FrameReadHelper.Instance.AlertFrameRead(next);
+                    lock (seen) if (running == 0) Alert(next);
                 }
                 CollectionAssert.AreEqual(new[] { first, next }, seen.Distinct());
             }
